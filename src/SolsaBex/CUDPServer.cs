@@ -1,0 +1,99 @@
+using System;
+using System.Threading;
+using System.Net.Sockets;
+using System.Net;
+using System.Text;
+
+
+namespace SolsaBex
+{
+    class CUDPServer
+    {
+        private Thread m_tUdpThread;
+        private Socket soUdp;
+        
+
+        private int m_iPort = 4040;
+        private Form1.CallBack cbUDPRecv;
+        private CLogger s_oLog = new CLogger();
+
+        public CUDPServer(Form1.CallBack oCallback)
+        {
+            cbUDPRecv = new Form1.CallBack(oCallback);
+        }
+
+        void UDPReceive(string s, byte[] baRawData)
+        {
+            cbUDPRecv(s, baRawData);
+        }
+
+
+        public void UDPServerStart(int iPort)
+        {
+            m_iPort = iPort;
+            m_tUdpThread = new Thread(new ThreadStart(this.UDPServer));
+            m_tUdpThread.Start();
+        }
+
+        public void UDPServerStop()
+        {
+            soUdp.Close();
+            m_tUdpThread.Abort();
+        }
+
+        private void UDPServer()
+        {
+            try
+            {
+
+                soUdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+
+                IPHostEntry hostEntry;
+                try
+                {
+                    hostEntry = Dns.GetHostByName(Dns.GetHostName());
+                }
+                catch (System.Exception)
+                {
+                    Console.WriteLine("CUDPServer: Error: Local Host not found");
+                    return;
+                }
+
+                // Get the IP address of the local host that is running this program.
+                
+                IPEndPoint udpEp = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
+                soUdp.Bind(udpEp);
+
+                while (true)
+                {
+                    byte[] bytes1 = new byte[256];
+                    IPEndPoint iep1 = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
+                    EndPoint ep1 = (EndPoint)iep1;
+
+                    soUdp.ReceiveFrom(bytes1, ref ep1);
+                    Console.WriteLine("Remote IP: " + ep1);
+
+                    string s1 = Encoding.ASCII.GetString(bytes1);
+                    Console.WriteLine("CUDPServer: Connected");
+                    Console.WriteLine(s1);
+                    UDPReceive(ep1 + " ", bytes1);
+                }
+            }
+            catch (SocketException e)
+            {
+                Console.WriteLine("CUDPServer: A Socket Exception has occurred!" + e.ToString());
+                Log("CUDPServer:", "Rx Error:" + e.ToString(), 4);
+            }
+        }
+
+        public void Log(String sFrom, String sMsg, int iTrace)
+        {
+            String sTab = "\t";
+
+            if (iTrace <= CApp.iTraceLog)
+                s_oLog.Log(sFrom + sTab + sMsg);
+        }
+
+        
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+using System.Net.Sockets;            // tcpclient
+using System.Net;                    // IP-address
+using System.Net.NetworkInformation; // ping
+using System.IO;                     // readers
+
+namespace SolsaBex
+{
+    public partial class frmIPSearch : Form
+    {
+        /// <summary>
+        /// Builds the controls only; NetworkInfo fills the address fields when cmdUpdateIPInfo is
+        /// clicked.
+        /// </summary>
+        public frmIPSearch()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Every Log call in this form ends here, so its text is discarded and the third argument
+        /// is never read.
+        /// </summary>
+        public void Log(string sFrom, string sMsg, int iOut)
+        {
+            // do nothing
+        }
+
+        private void cmdUpdateIPInfo_Click(object sender, EventArgs e)
+        {
+            NetworkInfo();
+            UpdateIPInfo();
+        }
+
+        private void UpdateIPInfo()
+        {
+        }
+
+        private void cmdNetFind_Click(object sender, EventArgs e)
+        {
+            string sIPBase_Addr = "192.168.1."; // this would eventually be obtained from the subnetmask of the PC
+            string ssIP = "";
+            string sMsg = "";
+            string sVersion = "";
+            string[] sAddrsFoundList = new string[20]; // max of 20 found
+            int iMax_Found = 0;
+
+            // for now we know the PC is at this IP, so the WebIO would be at ".1" to ".99"
+
+            // the logic here is to [loop thru possible ip's (1 to 99)]
+            //                                             [ping it first]
+            //                                             [if device found at IP, do HTTP Get "index.htm"]
+            //                                             [ from that page get the WbIO code version number (unique ID)]
+            //                                             [ if its a WebIO, add it to the found list]
+            CNetTools netTools = new CNetTools();
+
+            // progressBar1.Minimum is 1, so the bar is reset to 1; a Value of 0 would throw
+            // ArgumentOutOfRangeException.
+            progressBar1.Value = 1;
+            progressBar1.Visible = true;
+            txtWebIOIPList.Text = "";
+            iMax_Found = 0;
+
+            // Only hosts .1 to .99 are probed, which keeps i inside the bar's range of 1 to 255.
+            for (int i = 1; i < 100; i++)
+            {
+                progressBar1.Value = i;
+
+                ssIP = sIPBase_Addr + i.ToString();
+                txtIPSearch.Text = ssIP;
+                // The scan runs on the UI thread and blocks between probes, so Refresh is needed
+                // for each address to appear while scanning.
+                txtIPSearch.Refresh();
+
+                Console.WriteLine(ssIP);
+                // A host that does not answer costs the full ping timeout before the next address
+                // is tried.
+                if (netTools.PingAddress(ssIP))
+                {
+                    Console.WriteLine("Ping reply at IP: " + ssIP);
+
+                    // An empty string comes back when the connection or the read fails, and it
+                    // then fails the version check below.
+                    sMsg = netTools.TCPHttpCall(ssIP, "index.htm");
+
+                    // check msg returned see if its from WebIO
+                    if (getWebIOHttpVersion(sMsg, ref sVersion))
+                    {
+                        // sAddrsFoundList holds 20 entries, so iMax_Found must stay below 20.
+                        sAddrsFoundList[iMax_Found++] = ssIP; // save that WebIO was found (up to 20)
+                        Console.WriteLine("WebIO found at IP: " + ssIP);
+                        // A multiline TextBox needs "\r\n" to start a new line; a bare "\n" stays
+                        // on the same line.
+                        txtWebIOIPList.Text = txtWebIOIPList.Text + "WebIO IP: " + ssIP + "\r\n";
+                        txtWebIOIPList.Refresh();
+                    }
+                }
+
+            } // for i
+
+            progressBar1.Visible = false;
+        }
+
+        // NEEDS: using System.Net.NetworkInformation;
+        //
+        // GATHERS up all of the IP info of the PC we are running on and writes it to the console
+        // AND lists found PC interfaces (IP's) in a Listbox  
+        // 
+        private void NetworkInfo()
+        {
+            // ** Get the current PC IP
+            txtLocalIPAddrs.Text = "";
+
+            NetworkInterface[] m_nii = NetworkInterface.GetAllNetworkInterfaces();
+
+            // When no interface is found, the method returns before the host lookup, leaving both
+            // address fields unchanged.
+            if ((m_nii == null) || (m_nii.Length < 1))
+            {
+                Console.WriteLine("  No network interfaces found.");
+                return;
+            }
+
+            Console.WriteLine("  Number of interfaces .................... : {0}", m_nii.Length);
+
+            IPInterfaceProperties m_ip;
+            string m_sIPver;
+
+            UnicastIPAddressInformationCollection m_uipaic;
+            GatewayIPAddressInformationCollection m_giaic;
+
+            foreach (NetworkInterface m_ni in m_nii)
+            {
+                // do whatever minimal information gathering we want
+                m_ip = m_ni.GetIPProperties();
+
+                Console.WriteLine();
+                Console.WriteLine(m_ni.Name);
+                Console.WriteLine(m_ni.Description);
+                // This prints a row of '=' as long as the description, as an underline.
+                Console.WriteLine(string.Empty.PadLeft(m_ni.Description.Length, '='));
+                Console.WriteLine("  Interface type .......................... : {0}", m_ni.NetworkInterfaceType);
+                Console.WriteLine("  Physical Address ........................ : {0}", m_ni.GetPhysicalAddress().ToString());
+                Console.WriteLine("  Adaptor ID .............................. : {0}", m_ni.Id.ToString());
+               
+                m_sIPver = "";
+                if (m_ni.Supports(NetworkInterfaceComponent.IPv4))
+                {
+                    m_sIPver = "IPv4";
+                }       
+
+                if (m_ni.Supports(NetworkInterfaceComponent.IPv6))
+                {
+                    // The space is added only when IPv4 was already written, which gives "IPv4
+                    // IPv6".
+                    if (m_sIPver.Length > 0) m_sIPver += " ";
+                    m_sIPver += "IPv6";
+                }
+                Console.WriteLine("  IP version .............................. : {0}", m_sIPver);
+
+                m_uipaic = m_ip.UnicastAddresses;
+                if (m_uipaic != null)
+                {
+                    foreach (UnicastIPAddressInformation m_uipa in m_uipaic)
+                    {
+                        Console.WriteLine("  Unicast Address ......................... : {0}", m_uipa.Address);
+                        
+                        
+                        Console.WriteLine("     Subnet Mask  ......................... : {0}", m_uipa.IPv4Mask);
+                        
+                        if (m_uipa.IPv4Mask == null) 
+                            Console.WriteLine("     No subnet defined");
+                    }
+                }
+
+                m_giaic = m_ip.GatewayAddresses;
+                if (m_giaic != null)
+                {
+                    foreach (GatewayIPAddressInformation giai in m_giaic)
+                    {
+                        Console.WriteLine("  Gateway Address ......................... : {0}", giai.Address);
+                    }
+                }
+                Console.WriteLine();
+            }
+
+            string strHostName = Dns.GetHostName();
+            IPAddress[] arrIP;
+            
+            // The host lookup can return IPv4 and IPv6 addresses together, and all of them are
+            // listed.
+            arrIP = Dns.GetHostAddresses(strHostName);
+            
+            txtLocalIPAddrs.Text = "";
+            for (int i = 0; i < arrIP.Length; i++)
+            {                
+                Console.WriteLine(arrIP[i].ToString());
+                txtLocalIPAddrs.Text = txtLocalIPAddrs.Text + arrIP[i].ToString() + "\r\n";
+                txtLocalIPAddrs.Refresh();
+            }
+            // The ListBox shows each IPAddress through its ToString.
+            listLocalIPAddrs.Items.AddRange(arrIP);
+
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+            string resp = string.Empty;
+
+            HttpObj.CHttp httpObj = new HttpObj.CHttp();
+
+            httpObj.getHttpRsp(txtURL.Text);
+            Log("cmdURLconnect:", "RSP=" + httpObj.sResponse, 7);
+
+            if (!getWebIOHttpVersion(httpObj.sResponse, ref resp))
+            {
+                Log("GoOnline:", "failed to find UserID in http rsp", 7);
+                MessageBox.Show("Failed to find WebIO as URL");
+                return;
+            }
+
+            txtWebIOversion.Text = resp;
+        }
+
+        // searches the http response for "<version>" and parses out the 14 characters that follow
+        //
+        private bool getWebIOHttpVersion(string sMsg, ref string sVersion)
+        {
+            sVersion = string.Empty;   // blank return string on failure to find version
+
+            int ind = 0;
+
+            Log("getWebIOHttpVersion:", "msg=" + sMsg,7);
+
+            // The match is case-sensitive, so "<VERSION>" is not found.
+            ind = sMsg.IndexOf("<version>", 0);
+            if (ind < 0)
+            {
+                Log("getWebIOHttpVersion:", "no Version in Http Rsp found", 7);
+                return false;
+            }
+            
+            // The offset 9 is the length of "<version>". For example, a tag at index 100 gives
+            // Substring(109, 14). Fewer than 14 characters after the tag makes Substring throw.
+            sVersion = sMsg.Substring(ind + 9, 14);
+            
+            Log("getWebIOHttpVersion:", "Version=" + sVersion, 7);
+
+            return true;
+        }
+    }
+}
