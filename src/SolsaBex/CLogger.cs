@@ -11,6 +11,15 @@ namespace SolsaBex
         private string m_sFilename;
         private string m_sErrorLogFilename;
 
+        // Trace levels: a message is written when its level is at or below the trace setting.
+        public const int LOGLEVEL1 = 1;
+        public const int LOGLEVEL2 = 2;
+        public const int LOGLEVEL3 = 3;
+        public const int LOGLEVEL4 = 4;
+        public const int LOGLEVEL5 = 5;
+        public const int LOGLEVEL6 = 6;
+        public const int LOGLEVEL7 = 7;
+
         public CLogger()
         {
             // default filename

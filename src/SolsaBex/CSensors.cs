@@ -90,6 +90,7 @@ namespace SolsaBex
 
             public String sEmailAddr;
             public String sState;
+            public DateTime dtLastAlertEmail;   // time of the last Alert e-mail (INHOUR rule)
         }
 
         public void setSensorName(int iChannel, String sName)

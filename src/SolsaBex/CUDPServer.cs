@@ -59,9 +59,9 @@ namespace SolsaBex
                     return;
                 }
 
-                // Get the IP address of the local host that is running this program.
-                
-                IPEndPoint udpEp = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
+                // Listen on every address of this PC: the first address of the host name need
+                // not be the one the device or a relaying copy sends to.
+                IPEndPoint udpEp = new IPEndPoint(IPAddress.Any, m_iPort);
                 soUdp.Bind(udpEp);
 
                 while (true)

@@ -37,11 +37,7 @@ namespace SolsaBex
 								txtIP.Text = g_sWebIOIPaddr;
 								Log("  wip=", g_sWebIOIPaddr, 7);
 							} else if (sa[0].Equals("wipverified")) {
-								// This only ever clears the flag: any value other than "true" sets
-								// it false, and "true" leaves whatever value it already had.
-								if (!sa[1].Equals("true", StringComparison.CurrentCultureIgnoreCase)) {
-									g_bWebIOIPVerified = false;
-								}
+								g_bWebIOIPVerified = sa[1].Equals("true", StringComparison.CurrentCultureIgnoreCase);
 								Log("  wipverified=", g_bWebIOIPVerified.ToString(), 3);
 							} else if (sa[0].Equals("tracelog")) {
 								// int.Parse throws on a non-numeric value, and only
@@ -101,6 +97,7 @@ namespace SolsaBex
 						}
 					}
 				}
+				appConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadAppConfig:", "Error: load config faild for file: " + m_sAppConfigFilename + " ERROR: " + ex.Message, 1);
 			}
@@ -182,6 +179,8 @@ namespace SolsaBex
 								m_oSensors.m_oaSensors[nSensor].iStateChangeOnly = int.Parse(sa[1]);
 							} else if (sa[0].Equals("INHOUR")) {
 								m_oSensors.m_oaSensors[nSensor].iWithinHour = int.Parse(sa[1]);
+							} else if (sa[0].Equals("NOTIFYNORMAL")) {
+								m_oSensors.m_oaSensors[nSensor].iNotifyNormal = int.Parse(sa[1]);
 							} else if (sa[0].Equals("EMAILADDR")) {
 								m_oSensors.m_oaSensors[nSensor].sEmailAddr = Convert.ToString(sa[1]);
 							}
@@ -238,14 +237,12 @@ namespace SolsaBex
 				while ((sLine = AccountConfigFile.ReadLine()) != null) {
 					if (nFoundConfig == false) {
 						nS = sLine.IndexOf("<accountconf>", 0);
-						// Requires the marker after column 0 ("> 0"), unlike the sensor loader's
-						// ">= 0", so a line that begins with "<accountconf>" does not start the
-						// section.
-						if (nS > 0) {
+						if (nS >= 0) {
 							nFoundConfig = true;
 						}
 					} else if (sLine.Length >= 1 && !sLine.Substring(0, 1).Equals("#")) {
-						sa = sLine.Split(delimiterChars, 20);
+						// only the first , or = ends the key: an encoded password can hold both
+						sa = sLine.Split(delimiterChars, 2);
 						if (sa.Length > 0) {
 							if (sa[0].Equals("AEA")) {
 								g_sAccountEmailAddr = Convert.ToString(sa[1]);
@@ -268,6 +265,7 @@ namespace SolsaBex
 						}
 					}
 				}
+				AccountConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadAccountConf:", "Error: load Account config failed for file: " + m_sAccountConfFilename + " ERROR: " + ex.Message, 1);
 			}
@@ -379,6 +377,7 @@ namespace SolsaBex
 						}
 					}
 				}
+				LabelsConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadLabelsConf:", "Error: load user labels failed for file: " + m_sLabelsConfFilename + " ERROR: " + ex.Message, 1);
 				return false;
@@ -456,6 +455,7 @@ namespace SolsaBex
 						}
 					}
 				}
+				LabelsConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadExpLabelsConf:", "Error: load user labels failed for file: " + m_sExpLabelsConfFilename + " ERROR: " + ex.Message, 1);
 				return false;
@@ -494,6 +494,7 @@ namespace SolsaBex
 					outFile.WriteLine("NC," + m_oSensors.m_oaSensors[nI].sNormCommand);
 					outFile.WriteLine("NCN," + m_oSensors.m_oaSensors[nI].sNormCommandName);
 					outFile.WriteLine("NOTIFYALERT," + m_oSensors.m_oaSensors[nI].iNotifyAlert);
+					outFile.WriteLine("NOTIFYNORMAL," + m_oSensors.m_oaSensors[nI].iNotifyNormal);
 					outFile.WriteLine("LOCKMODE," + m_oSensors.m_oaSensors[nI].iLockModeOnly);
 					outFile.WriteLine("STATECHANGE," + m_oSensors.m_oaSensors[nI].iStateChangeOnly);
 					outFile.WriteLine("INHOUR," + m_oSensors.m_oaSensors[nI].iWithinHour);

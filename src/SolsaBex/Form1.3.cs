@@ -11,8 +11,8 @@ namespace SolsaBex {
 
 	    /// <summary>
 	    /// Fetches the device's sensor page over a raw HTTP/1.1 request on port 80, parses it into
-	    /// m_oSensors, and then fills in the readable command names. The button stays disabled
-	    /// unless the whole run succeeds, and nothing here turns it back on after a failure.
+	    /// m_oSensors, and then fills in the readable command names. The button is disabled while
+	    /// this runs and enabled again at the end.
 	    /// </summary>
 	    private void cmdSensors_Click(object sender, System.EventArgs e)
 	    {
@@ -55,12 +55,12 @@ namespace SolsaBex {
 				bool bparse = ParseHTMLforSensors(sParse);
                 if(!bparse)
                 {
-                    Log("cmdSensors:", "failed to find Sensors from WebIO", LOGGER.NORMAL);
+                    Log("cmdSensors:", "failed to find Sensors from WebIO", CLogger.LOGLEVEL2);
                     MessageBox.Show("Failed to find WebIO Sensors");                   
                 }
                 else
                 {
-                    Log("cmdSensors:", "Captured Sensors via HTML from WebIO", LOGGER.NORMAL);
+                    Log("cmdSensors:", "Captured Sensors via HTML from WebIO", CLogger.LOGLEVEL2);
                     // iValue marks success, because the sensor post-processing below runs outside
                     // the try. An exception thrown there is not caught.
                     iValue = 1;
@@ -69,7 +69,7 @@ namespace SolsaBex {
 			catch(Exception oException)
 			{
                 Console.WriteLine("Error..... " + oException.StackTrace);
-                Log("cmdSensors:", "Error capture sensors via html: " + oException.StackTrace, LOGGER.ERROR);		
+                Log("cmdSensors:", "Error capture sensors via html: " + oException.StackTrace, CLogger.LOGLEVEL1);		
 			}
         
             if(iValue==1)
@@ -90,8 +90,8 @@ namespace SolsaBex {
                 PopulateSensorTable();
 			    PopulateSensorComboBox();
                 cmdSaveSensors.Enabled = true;
-                cmdSensors.Enabled = true;
             }
+            cmdSensors.Enabled = true;
 	    }
 	    /// <summary>
 	    /// Saves the table, then reloads it. The button stays disabled, with its "Sensors Saved"
@@ -118,12 +118,14 @@ namespace SolsaBex {
 		    int iIndex = 0;
 		    int iLastIndex = 0;
             
-            Log("ParseSensors:", "start", LOGGER.ERROR);
+            Log("ParseSensors:", "start", CLogger.LOGLEVEL1);
 
-			// Channel 1 is located by the text "1.</td>"; if it is absent IndexOf gives -1 and the
-			// next search starts at 0, so the first ">&nbsp;" in the page is taken as channel 1's
-			// name.
+			// Channel 1 is located by the text "1.</td>"; a page without it is not the sensor page.
 			iLastIndex = shtml.IndexOf("1.</td>", 0);
+			if (iLastIndex < 0)
+			{
+				return false;
+			}
 			m_oSensors.m_oaSensors[1].iChannel = 1;
 			iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 			if(iIndex>0)
@@ -870,9 +872,8 @@ namespace SolsaBex {
 					m_oSensors.m_oaSensors[9].sNormCommand = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
-			// Always returns true, so the failure branch in cmdSensors_Click only runs if parsing
-			// throws. A missing cell leaves that field as it was before.
-			Log("ParseSensors:", "done", LOGGER.ERROR);
+			// A missing cell leaves that field as it was before.
+			Log("ParseSensors:", "done", CLogger.LOGLEVEL1);
 			return true;
 	    }
         /// <summary>

@@ -84,7 +84,7 @@ namespace SolsaBex
 				MessageBox.Show("Labels Sent");
 			} else {
 				sResult=oTool.sError;
-				MessageBox.Show("RF Labels Sent");
+				MessageBox.Show("Failed to send RF Labels: " + sResult);
 			}
 			Log("cmdSendRFLabels:", "HTTP RSP=" + sResult, 3);
 		}
@@ -118,7 +118,7 @@ namespace SolsaBex
 				MessageBox.Show("Labels Sent");
 			} else {
 				sResult=oTool.sError;
-				MessageBox.Show("X10 Labels Sent");
+				MessageBox.Show("Failed to send X10 Labels: " + sResult);
 			}
 			Log("cmdSendxLabels:", "HTTP RSP=" + sResult, 3);
 		}
@@ -260,6 +260,7 @@ namespace SolsaBex
 				iMAC5 = Convert.ToInt32 (sMAC5,16);
 			} else {
 				MessageBox.Show("MAC address is in wrong format.  Format example: FF:FF:FF:FF:FF:FF");
+				return;
 			}
 
 			// validate IP format
@@ -271,6 +272,7 @@ namespace SolsaBex
 				sIP4 = parts[3];
 			} else {
 				MessageBox.Show("IP address is in wrong format.  Format example: 255.255.255.255");
+				return;
 			}
 
 			// validate Port
@@ -465,6 +467,11 @@ namespace SolsaBex
 		private void cmdSaveRelay_Click(object sender, System.EventArgs e)
 		{
 			SaveAppConfig();
+			// the saved interval counts from now on, as LoadAppConfig applies it at start
+			try {
+				CApp.iHeartbeatInterval = int.Parse(txtHeartInterval.Text);
+			} catch {
+			}
 			if (checkBoxHeartbeat.Checked) {
 				// The interval is fixed at one minute, because timerHeartBeat_Tick counts minutes.
 				timerHeartBeat.Interval = 60000;  // 1 minute
@@ -667,11 +674,99 @@ namespace SolsaBex
 				MessageBox.Show("Exp Labels Sent");
 			} else {
 				sResult=oTool.sError;
-				MessageBox.Show("Exp Labels Sent");
+				MessageBox.Show("Failed to send Exp Labels: " + sResult);
 			}
 			Log("cmdSendExpLabels:", "HTTP RSP=" + sResult, 3);
 		}
-		
+
+		private void comboBoxSensors_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			int iCh = comboBoxSensors.SelectedIndex + 1;
+			if (iCh < 1) {
+				return;
+			}
+			txtNotifyEmail.Text = m_oSensors.m_oaSensors[iCh].sEmailAddr;
+			checkNotifyAlert.Checked = m_oSensors.m_oaSensors[iCh].iNotifyAlert == 1;
+			checkLockMode.Checked = m_oSensors.m_oaSensors[iCh].iLockModeOnly == 1;
+			checkStateChange.Checked = m_oSensors.m_oaSensors[iCh].iStateChangeOnly == 1;
+			checkRate.Checked = m_oSensors.m_oaSensors[iCh].iWithinHour == 1;
+			checkNotifyNormal.Checked = m_oSensors.m_oaSensors[iCh].iNotifyNormal == 1;
+		}
+
+		private void cmdNotifySave_Click(object sender, System.EventArgs e)
+		{
+			int iCh = comboBoxSensors.SelectedIndex + 1;
+			if (iCh < 1) {
+				MessageBox.Show("No sensor selected");
+				return;
+			}
+			m_oSensors.m_oaSensors[iCh].sEmailAddr = txtNotifyEmail.Text;
+			m_oSensors.m_oaSensors[iCh].iNotifyAlert = checkNotifyAlert.Checked ? 1 : 0;
+			m_oSensors.m_oaSensors[iCh].iLockModeOnly = checkLockMode.Checked ? 1 : 0;
+			m_oSensors.m_oaSensors[iCh].iStateChangeOnly = checkStateChange.Checked ? 1 : 0;
+			m_oSensors.m_oaSensors[iCh].iWithinHour = checkRate.Checked ? 1 : 0;
+			m_oSensors.m_oaSensors[iCh].iNotifyNormal = checkNotifyNormal.Checked ? 1 : 0;
+			SaveSensorTableToFile();
+		}
+
+		private void cmdTestNotify_Click(object sender, System.EventArgs e)
+		{
+			if (txtNotifyEmail.Text.Equals("")) {
+				MessageBox.Show("No email address to send the test notification to");
+				return;
+			}
+			string sError = SendEmail(txtNotifyEmail.Text, "SolsaBex Test Notification", "This is a test notification from SolsaBex.");
+			if (sError.Length == 0) {
+				MessageBox.Show("Test notification sent to " + txtNotifyEmail.Text);
+			} else {
+				MessageBox.Show("Test notification failed: " + sError);
+			}
+		}
+
+		private void cmdAccountSave_Click(object sender, System.EventArgs e)
+		{
+			if (!SaveAccountConf()) {
+				MessageBox.Show("The two passwords are not the same. The account is not saved.");
+			}
+		}
+
+		/// <summary>
+		/// Takes the account fields into the globals and writes them in the layout LoadAccountConf
+		/// reads, the password encoded. Returns false, saving nothing, when the passwords differ.
+		/// </summary>
+		private bool SaveAccountConf()
+		{
+			if (!txtAccountPwd.Text.Equals(txtPwd2.Text)) {
+				return false;
+			}
+			g_sAccountEmailAddr = txtAccountEmailAddr.Text;
+			g_sAccountEmailPwd = txtAccountPwd.Text;
+			g_sEMailServer = txtAccountEmailServer.Text;
+			g_iEMailPort = int.Parse(txtAccountEmailServerPort.Text);
+			try {
+				TextWriter sw = File.CreateText (m_sAccountConfFilename);
+				sw.WriteLine ("confversion=1.00");
+				sw.WriteLine ("<accountconf>");
+				sw.WriteLine ("AEA," + g_sAccountEmailAddr);
+				sw.WriteLine ("AEP," + new Ctavcrypt().tcrypt(g_sAccountEmailPwd));
+				sw.WriteLine ("AES," + g_sEMailServer);
+				sw.WriteLine ("AESP," + g_iEMailPort);
+				sw.WriteLine ("</accountconf>");
+				sw.Close ();
+				Log ("SaveAccountConf:", m_sAccountConfFilename, 2);
+			} catch (Exception ex) {
+				Log ("SaveAccountConf:", "filename=" + m_sAccountConfFilename + " error: " + ex.Message, 1);
+			}
+			return true;
+		}
+
+		private void cmdTestTEncrypt_Click(object sender, System.EventArgs e)
+		{
+			Ctavcrypt oCrypt = new Ctavcrypt();
+			string sEncoded = oCrypt.tcrypt(txtAccountPwd.Text);
+			MessageBox.Show("tEncrypt: " + sEncoded + "\nDecoded gives the password back: " + oCrypt.tdecrypt(sEncoded).Equals(txtAccountPwd.Text));
+		}
+
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>

@@ -248,6 +248,7 @@ namespace SolsaBex
             txtWebIOversion = new System.Windows.Forms.TextBox();
             label3 = new System.Windows.Forms.Label();
             cmdURLconnect = new System.Windows.Forms.Button();
+            cmdIPSearch = new System.Windows.Forms.Button();
             label1 = new System.Windows.Forms.Label();
             tabAppSettings = new System.Windows.Forms.TabPage();
             groupBox3 = new System.Windows.Forms.GroupBox();
@@ -1479,11 +1480,11 @@ namespace SolsaBex
             textBox14.TabIndex = 71;
             textBox14.Text = "This is the email account used by SolsaBex to send email and text message notificati" +
     "ons.";
-            txtPwd2.Location = new System.Drawing.Point(540, 99);
+            txtPwd2.Location = new System.Drawing.Point(260, 140);
             txtPwd2.Name = "txtPwd2";
             txtPwd2.Size = new System.Drawing.Size(121, 20);
             txtPwd2.TabIndex = 1;
-            txtPwd2.Visible = false;
+            txtPwd2.UseSystemPasswordChar = true;
             cmdTestTEncrypt.Enabled = false;
             cmdTestTEncrypt.Location = new System.Drawing.Point(591, 135);
             cmdTestTEncrypt.Name = "cmdTestTEncrypt";
@@ -1551,6 +1552,7 @@ namespace SolsaBex
             tabConnect.Controls.Add(label3);
             tabConnect.Controls.Add(cmdURLconnect);
             tabConnect.Controls.Add(label1);
+            tabConnect.Controls.Add(cmdIPSearch);
             tabConnect.Location = new System.Drawing.Point(4, 22);
             tabConnect.Name = "tabConnect";
             tabConnect.Size = new System.Drawing.Size(712, 340);
@@ -1855,6 +1857,13 @@ namespace SolsaBex
             cmdURLconnect.Text = "Test WebIO IP + Get Version";
             cmdURLconnect.UseVisualStyleBackColor = true;
             cmdURLconnect.Click += new System.EventHandler(this.cmdURLconnect_Click);
+            cmdIPSearch.Location = new System.Drawing.Point(258, 47);
+            cmdIPSearch.Name = "cmdIPSearch";
+            cmdIPSearch.Size = new System.Drawing.Size(180, 25);
+            cmdIPSearch.TabIndex = 44;
+            cmdIPSearch.Text = "Search Network for WebIO";
+            cmdIPSearch.UseVisualStyleBackColor = true;
+            cmdIPSearch.Click += new System.EventHandler(this.cmdIPSearch_Click);
             label1.AutoSize = true;
             label1.Location = new System.Drawing.Point(26, 21);
             label1.Name = "label1";
@@ -1958,6 +1967,7 @@ namespace SolsaBex
             cmdStartupNot.TabIndex = 57;
             cmdStartupNot.Text = "Remove from Startup";
             cmdStartupNot.UseVisualStyleBackColor = true;
+            cmdStartupNot.Click += new System.EventHandler(this.cmdStartupNot_Click);
             checkBoxStartup.AutoSize = true;
             checkBoxStartup.Location = new System.Drawing.Point(16, 45);
             checkBoxStartup.Name = "checkBoxStartup";
@@ -1980,6 +1990,7 @@ namespace SolsaBex
             cmdStartup.TabIndex = 53;
             cmdStartup.Text = "Add to Startup";
             cmdStartup.UseVisualStyleBackColor = true;
+            cmdStartup.Click += new System.EventHandler(this.cmdStartup_Click);
             label40.AutoSize = true;
             label40.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             label40.Location = new System.Drawing.Point(15, 23);

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace SolsaBex
 {
@@ -66,6 +67,7 @@ namespace SolsaBex
         private int m_iUDPServerPort = 4041;
         CUDPServer m_oUDPServer;
         private UdpClient udpClient;
+        private string m_sSerialRx = "";    // serial text not yet ended by a newline
 
         // controls
         private System.ComponentModel.IContainer components;
@@ -329,6 +331,7 @@ namespace SolsaBex
         private Label lbHeartDT;
         private TextBox textBox17;
         private TextBox textBox8;
+        private Button cmdIPSearch;
 
         public Form1()
         {
@@ -404,6 +407,7 @@ namespace SolsaBex
             // load expansion board labels
             PopulateExpInputComboBoxes();
             LoadExpLabelsConf();
+            StartupState();
             DisplayEvent("app", "", "startup");
             // Windows applies its own limits to the balloon timeout, so a value of 1 only asks for
             // the shortest display.
@@ -413,6 +417,9 @@ namespace SolsaBex
 
             StartUDPServer();
             initUDPClient();
+            // The saved connection type checks its radio button, which connects as a click would.
+            if (g_iConnectType == 1) { radioSerial.Checked = true; }
+            else if (g_iConnectType == 2) { radioUDP.Checked = true; }
 
             this.lbHeartDT.Text = "NA";
             timerHeartBeat.Enabled = false;
@@ -524,6 +531,243 @@ namespace SolsaBex
                 lvi.SubItems.Add(sMsg);
             }
         }
+        private void StartUDPServer()
+        {
+            m_oUDPServer = new CUDPServer(new CallBack(this.UDPReceiveDataCB));
+            m_oUDPServer.UDPServerStart(m_iUDPServerPort);
+            lbConnectStatus.Text = "Listening on UDP port " + m_iUDPServerPort;
+            Log("StartUDPServer:", "port=" + m_iUDPServerPort, CLogger.LOGLEVEL2);
+        }
+
+        public void UDPReceiveDataCB(string sFrom, byte[] baRaw)
+        {
+            ProcessMessage(sFrom.Trim(), Encoding.ASCII.GetString(baRaw));
+        }
+
+        /// <summary>
+        /// Handles one message from the UDP server or the serial line: relays it when relay is on,
+        /// then acts on its kind (sensor event, device address, heartbeat, anything else).
+        /// </summary>
+        private void ProcessMessage(string sFrom, string sMsg)
+        {
+            sMsg = sMsg.TrimEnd('\0');
+            Log("ProcessMessage:", sFrom + " " + sMsg, CLogger.LOGLEVEL4);
+            if (m_bRelayOn)
+            {
+                UDPSendRaw(Encoding.ASCII.GetBytes(sMsg));
+            }
+            sMsg = sMsg.TrimEnd('\0', '\r', '\n');
+            string[] sa = sMsg.Split(',');
+            try
+            {
+                if (sa[0].Equals("SE") && sa.Length >= 7)
+                {
+                    ProcessSensorEvent(sFrom, sa);
+                }
+                else if (sa[0].Equals("IP") && sa.Length >= 4)
+                {
+                    UpdateOfWebIOIP(sa[1], sa[2], sa[3]);
+                    SaveAppConfig();
+                }
+                else if (sMsg.Equals("Heartbeat"))
+                {
+                    lbHeartDT.Text = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
+                    DisplayEvent("Heartbeat", sFrom, sMsg);
+                }
+                else
+                {
+                    DisplayEvent("Message", sFrom, sMsg);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log("ProcessMessage:", "Error: " + sMsg + " " + ex.Message, CLogger.LOGLEVEL1);
+            }
+        }
+
+        /// <summary>
+        /// SE,device id,channel,sensor id,event code,lock,reading date time
+        /// </summary>
+        private void ProcessSensorEvent(string sFrom, string[] sa)
+        {
+            DateTime dtNow = DateTime.Now;
+            int iCh = int.Parse(sa[2]);
+            bool bRegistered = iCh >= 1 && iCh <= 9;
+            string sError = "";
+
+            m_oSensors.m_oEvent.sDateTimeReceive = dtNow.ToShortDateString() + " " + dtNow.ToLongTimeString();
+            m_oSensors.m_oEvent.sDateTimeSort = dtNow.ToString("yyyy-MM-dd HH:mm:ss");
+            m_oSensors.m_oEvent.sDateTimeSensor = sa[6];
+            m_oSensors.m_oEvent.iChannel = iCh;
+            m_oSensors.m_oEvent.sSensorID = sa[3];
+            m_oSensors.m_oEvent.iEventCode = int.Parse(sa[4]);
+            m_oSensors.m_oEvent.sName = m_oSensors.m_oEvent.iEventCode == 1 ? "Alert" : "Normal";
+            m_oSensors.m_oEvent.sMACID = sa[1];
+            m_oSensors.m_oEvent.sIP = sFrom;
+            m_oSensors.m_oEvent.sSensorName = bRegistered ? m_oSensors.m_oaSensors[iCh].sName : "ID " + sa[3];
+            m_oSensors.m_oEvent.sEventEmailAddr = bRegistered ? m_oSensors.m_oaSensors[iCh].sEmailAddr : "";
+
+            if (CheckNotification(sa[5].Equals("1")))
+            {
+                sError = SendEmail(m_oSensors.m_oEvent.sEventEmailAddr,
+                    "SolsaBex: " + m_oSensors.m_oEvent.sSensorName + " " + m_oSensors.m_oEvent.sName,
+                    "Sensor: " + m_oSensors.m_oEvent.sSensorName + "\r\nChannel: " + iCh +
+                    "\r\nEvent: " + m_oSensors.m_oEvent.sName + "\r\nSensor time: " + sa[6] +
+                    "\r\nReceived: " + m_oSensors.m_oEvent.sDateTimeReceive);
+                if (sError.Length == 0 && m_oSensors.m_oEvent.iEventCode == 1)
+                {
+                    m_oSensors.m_oaSensors[iCh].dtLastAlertEmail = dtNow;
+                }
+            }
+            DisplaySensorEvent();
+            DisplayEvent("Sensor", sFrom, "");
+            if (m_oSensors.m_oEvent.bDoNotification)
+            {
+                DisplayEvent("Email", m_oSensors.m_oEvent.sEventEmailAddr, sError.Length == 0 ?
+                    "Sent to " + m_oSensors.m_oEvent.sEventEmailAddr : "Failed: " + sError);
+            }
+            if (bRegistered)
+            {
+                m_oSensors.m_oaSensors[iCh].sState = m_oSensors.m_oEvent.sName;
+            }
+        }
+
+        /// <summary>
+        /// Decides whether the event in m_oEvent is e-mailed, keeping the reason when it is not.
+        /// </summary>
+        private bool CheckNotification(bool bLock)
+        {
+            int iCh = m_oSensors.m_oEvent.iChannel;
+            string sReason = "";
+
+            if (!checkNotifyOn.Checked)
+                sReason = "Notification disabled";
+            else if (iCh < 1 || iCh > 9)
+                sReason = "Sensor not registered";
+            else if (m_oSensors.m_oEvent.iEventCode == 1)
+            {
+                CSensors.structSensor oSensor = m_oSensors.m_oaSensors[iCh];
+                if (oSensor.iNotifyAlert != 1)
+                    sReason = "Alert notify off";
+                else if (oSensor.iLockModeOnly == 1 && !bLock)
+                    sReason = "Not in lock mode";
+                else if (oSensor.iStateChangeOnly == 1 && "Alert".Equals(oSensor.sState))
+                    sReason = "No state change";
+                else if (oSensor.iWithinHour == 1 && DateTime.Now - oSensor.dtLastAlertEmail < TimeSpan.FromHours(1))
+                    sReason = "Sent within the hour";
+            }
+            else if (m_oSensors.m_oaSensors[iCh].iNotifyNormal != 1)
+                sReason = "Normal notify off";
+
+            m_oSensors.m_oEvent.sNotifyFailReason = sReason;
+            m_oSensors.m_oEvent.bDoNotification = sReason.Length == 0;
+            return m_oSensors.m_oEvent.bDoNotification;
+        }
+
+        /// <summary>
+        /// Sends one e-mail through the account of the Email Settings tab. EnableSsl comes from
+        /// the program's config file. Returns the error, or "" when the mail went.
+        /// </summary>
+        private string SendEmail(string sTo, string sSubject, string sBody)
+        {
+            try
+            {
+                SmtpClient oSmtp = new SmtpClient(g_sEMailServer, g_iEMailPort);
+                oSmtp.Credentials = new System.Net.NetworkCredential(g_sAccountEmailAddr, g_sAccountEmailPwd);
+                oSmtp.Send(g_sAccountEmailAddr, sTo, sSubject, sBody);
+                Log("SendEmail:", "sent to " + sTo, CLogger.LOGLEVEL2);
+                return "";
+            }
+            catch (Exception ex)
+            {
+                Log("SendEmail:", "to " + sTo + " error: " + ex.Message, CLogger.LOGLEVEL1);
+                return ex.Message;
+            }
+        }
+
+        private void UpdateOfWebIOIP(string sIP, string sMAC, string sVersion)
+        {
+            g_sWebIOIPaddr = sIP;
+            g_bWebIOIPVerified = true;
+            txtIP.Text = sIP;
+            lbWebIOIP.Text = sIP;
+            if (sVersion.Length > 0)
+            {
+                txtWebIOversion.Text = sVersion;
+            }
+            DisplayEvent("WebIO", sIP, "IP " + sIP + " " + sMAC + " " + sVersion);
+            Log("UpdateOfWebIOIP:", sIP + " " + sMAC + " " + sVersion, CLogger.LOGLEVEL2);
+        }
+
+        private void initUDPClient()
+        {
+            udpClient = new UdpClient();
+        }
+
+        /// <summary>
+        /// Sends the bytes as one datagram to the relay host and port.
+        /// </summary>
+        private void UDPSendRaw(byte[] baData)
+        {
+            try
+            {
+                udpClient.Send(baData, baData.Length, txtRelayURL.Text, int.Parse(txtRelayPort.Text));
+                Log("UDPSendRaw:", txtRelayURL.Text + ":" + txtRelayPort.Text, CLogger.LOGLEVEL4);
+            }
+            catch (Exception ex)
+            {
+                Log("UDPSendRaw:", "Error: " + ex.Message, CLogger.LOGLEVEL1);
+            }
+        }
+
+        private void radioSerial_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!radioSerial.Checked)
+                return;
+            g_iConnectType = 1;
+            try
+            {
+                serialPort1.PortName = txtComPort.Text;
+                serialPort1.BaudRate = int.Parse(txtBaudrate.Text);
+                serialPort1.Open();
+                lbConnectStatus.Text = "Connected to serial port " + serialPort1.PortName;
+            }
+            catch (Exception ex)
+            {
+                lbConnectStatus.Text = "Not Connected";
+                Log("radioSerial:", "Error: " + ex.Message, CLogger.LOGLEVEL1);
+                MessageBox.Show("Serial port " + txtComPort.Text + " could not be opened: " + ex.Message);
+            }
+            SaveAppConfig();
+        }
+
+        private void radioUDP_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!radioUDP.Checked)
+                return;
+            g_iConnectType = 2;
+            if (serialPort1.IsOpen)
+            { serialPort1.Close(); }
+            lbConnectStatus.Text = "Listening on UDP port " + m_iUDPServerPort;
+            SaveAppConfig();
+        }
+
+        private void serialPort1_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            m_sSerialRx += serialPort1.ReadExisting();
+            int iEnd;
+            while ((iEnd = m_sSerialRx.IndexOf('\n')) >= 0)
+            {
+                ProcessMessage(serialPort1.PortName, m_sSerialRx.Substring(0, iEnd));
+                m_sSerialRx = m_sSerialRx.Substring(iEnd + 1);
+            }
+        }
+
+        private void cmdIPSearch_Click(object sender, EventArgs e)
+        {
+            new frmIPSearch().Show();
+        }
+
         private void LogSensorTable()
         {
             int i = 0;

@@ -36,20 +36,45 @@ namespace SolsaBex
             UpdateIPInfo();
         }
 
+        // the PC's first IPv4 address that has a mask and is not loopback gives the network
         private void UpdateIPInfo()
         {
+            foreach (NetworkInterface oNi in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                foreach (UnicastIPAddressInformation oUa in oNi.GetIPProperties().UnicastAddresses)
+                {
+                    if (oUa.Address.AddressFamily == AddressFamily.InterNetwork && oUa.IPv4Mask != null && !IPAddress.IsLoopback(oUa.Address))
+                    {
+                        byte[] baAddr = oUa.Address.GetAddressBytes();
+                        byte[] baMask = oUa.IPv4Mask.GetAddressBytes();
+                        for (int i = 0; i < 4; i++)
+                        {
+                            baAddr[i] &= baMask[i];
+                        }
+                        txtNetworkAddress.Text = new IPAddress(baAddr).ToString();
+                        txtSubnetMask.Text = oUa.IPv4Mask.ToString();
+                        return;
+                    }
+                }
+            }
         }
 
         private void cmdNetFind_Click(object sender, EventArgs e)
         {
-            string sIPBase_Addr = "192.168.1."; // this would eventually be obtained from the subnetmask of the PC
+            string[] saNet = txtNetworkAddress.Text.Split('.');
             string ssIP = "";
             string sMsg = "";
             string sVersion = "";
             string[] sAddrsFoundList = new string[20]; // max of 20 found
             int iMax_Found = 0;
 
-            // for now we know the PC is at this IP, so the WebIO would be at ".1" to ".99"
+            if (saNet.Length < 3)
+            {
+                MessageBox.Show("No network address: press IP Info or enter one");
+                return;
+            }
+            // the first three parts of the network address, so the WebIO would be at ".1" to ".99"
+            string sIPBase_Addr = saNet[0] + "." + saNet[1] + "." + saNet[2] + ".";
 
             // the logic here is to [loop thru possible ip's (1 to 99)]
             //                                             [ping it first]

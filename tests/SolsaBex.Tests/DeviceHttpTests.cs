@@ -1,0 +1,82 @@
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+namespace SolsaBex.Tests
+{
+    [Collection("Form1")]
+    public class DeviceHttpTests
+    {
+        // the device's sensor table: per channel "n.</td>" and eight "&nbsp; value" cells
+        static string SensorPage()
+        {
+            StringBuilder sb = new StringBuilder("<html><body><table>");
+            for (int i = 1; i <= 9; i++)
+            {
+                sb.Append("<tr><td>" + i + ".</td>");
+                foreach (string sCell in new[] { "Room " + i, "B", i.ToString(), "21", "1", "C", "1" + i, "5" })
+                    sb.Append("<td>&nbsp; " + sCell + "</td>");
+                sb.Append("</tr>");
+            }
+            return sb.Append("</table></body></html>").ToString();
+        }
+
+        [Fact]
+        public void UpdateSensors_FillsTheTableWithCommandNames()
+        {
+            using (FormHost oHost = new FormHost())
+            using (OneRequestServer oDevice = new OneRequestServer(SensorPage()))
+            {
+                oHost.Form.Get<TextBox>("txtIP").Text = "127.0.0.1";
+                oHost.Form.Handle("cmdSensors_Click");
+
+                Assert.StartsWith("GET /auto.html ", oDevice.RequestLine);
+                ListView oTable = oHost.Form.Get<ListView>("listView1");
+                Assert.Equal(new[] { "3", "Room 3", "B", "3", "On-Wait-Off", "True", "C", "13", "Dim Down" },
+                    oTable.Items[2].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+                Assert.Equal("Room 9", oTable.Items[8].SubItems[1].Text);
+                Assert.True(oHost.Form.Get<Button>("cmdSensors").Enabled);
+            }
+        }
+
+        [Fact]
+        public void SensorPageWithoutChannelOne_IsAFailure_AndChangesNothing()
+        {
+            using (FormHost oHost = new FormHost())
+            {
+                oHost.Sensors.m_oaSensors[1].sName = "Hall";
+                Assert.False((bool)oHost.Form.Call("ParseHTMLforSensors", "<html><td>&nbsp; Other page</td></html>"));
+                Assert.Equal("Hall", oHost.Sensors.m_oaSensors[1].sName);
+            }
+        }
+
+        [Fact]
+        public void TestAddress_ReadsTheVersion_AndKeepsTheAddress()
+        {
+            using (FormHost oHost = new FormHost())
+            using (OneRequestServer oDevice = new OneRequestServer("<html><version>4.00.01-stub</version></html>"))
+            {
+                oHost.Form.Get<TextBox>("txtIP").Text = "127.0.0.1";
+                oHost.Form.Handle("cmdURLconnect_Click");
+
+                Assert.StartsWith("GET /index.htm ", oDevice.RequestLine);
+                Assert.Equal("4.00.01-stub", oHost.Form.Get<TextBox>("txtWebIOversion").Text);
+                Assert.Equal("127.0.0.1", oHost.Form.g_sWebIOIPaddr);
+                Assert.Contains("wip=127.0.0.1", oHost.Read("app.conf"));
+            }
+        }
+
+        [Fact]
+        public void RegisterSensor_SendsTheChannelLabelAndTheID()
+        {
+            using (FormHost oHost = new FormHost())
+            using (OneRequestServer oDevice = new OneRequestServer("<html>OK</html>"))
+            {
+                oHost.Form.g_sWebIOIPaddr = "127.0.0.1";
+                oHost.Form.Call("WebIORegSensor", "103", "26");
+                Assert.Equal("GET /rfs.spi?u04=103&u05=26&rf3event=2 HTTP/1.1", oDevice.RequestLine);
+            }
+        }
+    }
+}
