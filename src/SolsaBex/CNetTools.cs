@@ -154,6 +154,8 @@ namespace SolsaBex
 
                 // Read the content.
                 sResponse = reader.ReadToEnd();
+                // An open response holds one of the few connections allowed to the host.
+                response.Close();
             }
             catch (System.Net.WebException ex)
             {

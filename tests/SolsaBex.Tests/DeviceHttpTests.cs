@@ -26,7 +26,7 @@ namespace SolsaBex.Tests
         public void UpdateSensors_FillsTheTableWithCommandNames()
         {
             using (FormHost oHost = new FormHost())
-            using (OneRequestServer oDevice = new OneRequestServer(SensorPage()))
+            using (RequestServer oDevice = new RequestServer(SensorPage()))
             {
                 oHost.Form.Get<TextBox>("txtIP").Text = "127.0.0.1";
                 oHost.Form.Handle("cmdSensors_Click");
@@ -55,7 +55,7 @@ namespace SolsaBex.Tests
         public void TestAddress_ReadsTheVersion_AndKeepsTheAddress()
         {
             using (FormHost oHost = new FormHost())
-            using (OneRequestServer oDevice = new OneRequestServer("<html><version>4.00.01-stub</version></html>"))
+            using (RequestServer oDevice = new RequestServer("<html><version>4.00.01-stub</version></html>"))
             {
                 oHost.Form.Get<TextBox>("txtIP").Text = "127.0.0.1";
                 oHost.Form.Handle("cmdURLconnect_Click");
@@ -68,14 +68,15 @@ namespace SolsaBex.Tests
         }
 
         [Fact]
-        public void RegisterSensor_SendsTheChannelLabelAndTheID()
+        public void RegisterSensor_SendsTheChannelLabelAndTheID_EachTime()
         {
             using (FormHost oHost = new FormHost())
-            using (OneRequestServer oDevice = new OneRequestServer("<html>OK</html>"))
+            using (RequestServer oDevice = new RequestServer("<html>OK</html>", 3))
             {
                 oHost.Form.g_sWebIOIPaddr = "127.0.0.1";
-                oHost.Form.Call("WebIORegSensor", "103", "26");
-                Assert.Equal("GET /rfs.spi?u04=103&u05=26&rf3event=2 HTTP/1.1", oDevice.RequestLine);
+                for (int i = 1; i <= 3; i++)
+                    oHost.Form.Call("WebIORegSensor", (100 + i).ToString(), "26");
+                Assert.StartsWith("GET /rfs.spi?u04=103&u05=26&rf3event=2 HTTP/", oDevice.RequestLines[2]);
             }
         }
     }

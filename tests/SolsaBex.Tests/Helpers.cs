@@ -98,25 +98,27 @@ namespace SolsaBex.Tests
     }
 
     /// <summary>
-    /// Answers one HTTP request on 127.0.0.1:80 with the given page in one write, as the device
-    /// does, and keeps the request line.
+    /// Answers HTTP requests on 127.0.0.1:80 with the given page in one write, as the device
+    /// does, and keeps their request lines.
     /// </summary>
-    sealed class OneRequestServer : IDisposable
+    sealed class RequestServer : IDisposable
     {
         readonly TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 80);
         readonly Thread m_oThread;
-        public string RequestLine;
+        public readonly List<string> RequestLines = new List<string>();
+        public string RequestLine => RequestLines[0];
 
-        public OneRequestServer(string sPage)
+        public RequestServer(string sPage, int iRequests = 1)
         {
             m_oListener.Start();
             m_oThread = new Thread(() =>
             {
+                for (int i = 0; i < iRequests; i++)
                 using (TcpClient oClient = m_oListener.AcceptTcpClient())
                 {
                     NetworkStream oStream = oClient.GetStream();
                     StreamReader oReader = new StreamReader(oStream, Encoding.ASCII);
-                    RequestLine = oReader.ReadLine();
+                    RequestLines.Add(oReader.ReadLine());
                     while (oReader.ReadLine().Length > 0) { }
                     byte[] ba = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + sPage.Length + "\r\nConnection: close\r\n\r\n" + sPage);
                     oStream.Write(ba, 0, ba.Length);
