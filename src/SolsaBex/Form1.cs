@@ -531,6 +531,7 @@ namespace SolsaBex
                 lvi.SubItems.Add(sMsg);
             }
         }
+
         private void StartUDPServer()
         {
             m_oUDPServer = new CUDPServer(new CallBack(this.UDPReceiveDataCB));
@@ -556,7 +557,7 @@ namespace SolsaBex
             {
                 UDPSendRaw(Encoding.ASCII.GetBytes(sMsg));
             }
-            sMsg = sMsg.TrimEnd('\0', '\r', '\n');
+            sMsg = sMsg.TrimEnd('\r', '\n');
             string[] sa = sMsg.Split(',');
             try
             {
