@@ -37,8 +37,9 @@ namespace SolsaBex
 
         public void UDPServerStop()
         {
+            // Closing the socket ends the receive, and with it the thread. An abort here, under
+            // Mono, could crash the whole program as the aborted thread ended.
             soUdp.Close();
-            m_tUdpThread.Abort();
         }
 
         private void UDPServer()
@@ -83,6 +84,10 @@ namespace SolsaBex
             {
                 Console.WriteLine("CUDPServer: A Socket Exception has occurred!" + e.ToString());
                 Log("CUDPServer:", "Rx Error:" + e.ToString(), 4);
+            }
+            catch (ObjectDisposedException)
+            {
+                // the socket was closed by UDPServerStop between two receives
             }
         }
 

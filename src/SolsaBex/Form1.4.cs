@@ -715,7 +715,7 @@ namespace SolsaBex
 				MessageBox.Show("No email address to send the test notification to");
 				return;
 			}
-			string sError = SendEmail(txtNotifyEmail.Text, "SolsaBex Test Notification", "This is a test notification from SolsaBex.");
+			string sError = SendEmail(txtNotifyEmail.Text, "Test Notification", "This is a test notification.");
 			if (sError.Length == 0) {
 				MessageBox.Show("Test notification sent to " + txtNotifyEmail.Text);
 			} else {

@@ -1861,7 +1861,7 @@ namespace SolsaBex
             cmdIPSearch.Name = "cmdIPSearch";
             cmdIPSearch.Size = new System.Drawing.Size(180, 25);
             cmdIPSearch.TabIndex = 44;
-            cmdIPSearch.Text = "Search Network for WebIO";
+            cmdIPSearch.Text = "Search Network for Device";
             cmdIPSearch.UseVisualStyleBackColor = true;
             cmdIPSearch.Click += new System.EventHandler(this.cmdIPSearch_Click);
             label1.AutoSize = true;

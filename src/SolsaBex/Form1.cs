@@ -611,7 +611,7 @@ namespace SolsaBex
             if (CheckNotification(sa[5].Equals("1")))
             {
                 sError = SendEmail(m_oSensors.m_oEvent.sEventEmailAddr,
-                    "SolsaBex: " + m_oSensors.m_oEvent.sSensorName + " " + m_oSensors.m_oEvent.sName,
+                    m_oSensors.m_oEvent.sSensorName + " " + m_oSensors.m_oEvent.sName,
                     "Sensor: " + m_oSensors.m_oEvent.sSensorName + "\r\nChannel: " + iCh +
                     "\r\nEvent: " + m_oSensors.m_oEvent.sName + "\r\nSensor time: " + sa[6] +
                     "\r\nReceived: " + m_oSensors.m_oEvent.sDateTimeReceive);
@@ -696,7 +696,7 @@ namespace SolsaBex
             {
                 txtWebIOversion.Text = sVersion;
             }
-            DisplayEvent("WebIO", sIP, "IP " + sIP + " " + sMAC + " " + sVersion);
+            DisplayEvent("Device", sIP, "IP " + sIP + " " + sMAC + " " + sVersion);
             Log("UpdateOfWebIOIP:", sIP + " " + sMAC + " " + sVersion, CLogger.LOGLEVEL2);
         }
 

@@ -73,7 +73,7 @@ namespace SolsaBex
                 MessageBox.Show("No network address: press IP Info or enter one");
                 return;
             }
-            // the first three parts of the network address, so the WebIO would be at ".1" to ".99"
+            // the first three parts of the network address, so the device would be at ".1" to ".99"
             string sIPBase_Addr = saNet[0] + "." + saNet[1] + "." + saNet[2] + ".";
 
             // the logic here is to [loop thru possible ip's (1 to 99)]

@@ -1,4 +1,4 @@
-// Stand-in for the home-automation device (the "WebIO"), which can't be had here. It is not the
+// Stand-in for the home-automation device, which can't be had here. It is not the
 // device: it keeps nine sensor channels and its labels in memory and serves the device's HTTP
 // side as the program uses it (index.htm, auto.html, label.spi, rfs.spi) on 127.0.0.1, and sends
 // each line typed on its standard input as one UDP datagram to its event target, loopback only.
@@ -71,7 +71,7 @@ namespace DeviceStub
             lock (m_oLock)
             {
                 if (sPath.Equals("/index.htm") || sPath.Equals("/"))
-                    sBody = "<html><body><h1>WebIO</h1><version>" + VERSION + "</version></body></html>";
+                    sBody = "<html><body><h1>Device</h1><version>" + VERSION + "</version></body></html>";
                 else if (sPath.Equals("/auto.html"))
                     sBody = SensorPage();
                 else if (sPath.Equals("/label.spi"))

@@ -31,7 +31,7 @@ namespace SolsaBex.Tests
     sealed class FormHost : IDisposable
     {
         public const int PORT = 4141;
-        public readonly string Dir = Path.Combine(Path.GetTempPath(), "solsabex-" + Guid.NewGuid().ToString("N"));
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "device-program-" + Guid.NewGuid().ToString("N"));
         public Form1 Form;
         readonly string m_sOldDir = Environment.CurrentDirectory;
 
@@ -55,9 +55,18 @@ namespace SolsaBex.Tests
             return oForm;
         }
 
+        // closing the window closes the UDP socket, which ends the UDP thread
+        void Close()
+        {
+            Thread oUdpThread = Form.Get<object>("m_oUDPServer").Get<Thread>("m_tUdpThread");
+            Form.Close();
+            Form.Dispose();
+            Assert.True(oUdpThread.Join(5000), "the UDP thread did not end");
+        }
+
         public void Restart()
         {
-            Form.Close();
+            Close();
             Form = Start();
         }
 
@@ -81,17 +90,23 @@ namespace SolsaBex.Tests
         public static void Wait(Func<bool> fDone)
         {
             DateTime dtEnd = DateTime.Now.AddSeconds(10);
-            while (!fDone())
+            while (!Done(fDone))
             {
                 Assert.True(DateTime.Now < dtEnd, "timed out");
                 Thread.Sleep(20);
             }
         }
 
+        // the program fills a list row after inserting it, so a row can lack its later columns
+        static bool Done(Func<bool> fDone)
+        {
+            try { return fDone(); }
+            catch (ArgumentOutOfRangeException) { return false; }
+        }
+
         public void Dispose()
         {
-            Form.Close();
-            Form.Dispose();
+            Close();
             Environment.CurrentDirectory = m_sOldDir;
             Directory.Delete(Dir, true);
         }
@@ -113,24 +128,30 @@ namespace SolsaBex.Tests
             m_oListener.Start();
             m_oThread = new Thread(() =>
             {
-                for (int i = 0; i < iRequests; i++)
-                using (TcpClient oClient = m_oListener.AcceptTcpClient())
+                try
                 {
-                    NetworkStream oStream = oClient.GetStream();
-                    StreamReader oReader = new StreamReader(oStream, Encoding.ASCII);
-                    RequestLines.Add(oReader.ReadLine());
-                    while (oReader.ReadLine().Length > 0) { }
-                    byte[] ba = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + sPage.Length + "\r\nConnection: close\r\n\r\n" + sPage);
-                    oStream.Write(ba, 0, ba.Length);
+                    for (int i = 0; i < iRequests; i++)
+                    using (TcpClient oClient = m_oListener.AcceptTcpClient())
+                    {
+                        NetworkStream oStream = oClient.GetStream();
+                        StreamReader oReader = new StreamReader(oStream, Encoding.ASCII);
+                        RequestLines.Add(oReader.ReadLine());
+                        while (oReader.ReadLine()?.Length > 0) { }
+                        byte[] ba = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + sPage.Length + "\r\nConnection: close\r\n\r\n" + sPage);
+                        oStream.Write(ba, 0, ba.Length);
+                    }
                 }
-            });
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is IOException) { }   // stopped
+            }) { IsBackground = true };
             m_oThread.Start();
         }
 
+        // waits for the requests, then stops waiting for any that did not come
         public void Dispose()
         {
             m_oThread.Join(5000);
             m_oListener.Stop();
+            m_oThread.Join(5000);
         }
     }
 
@@ -140,13 +161,14 @@ namespace SolsaBex.Tests
     sealed class MailServer : IDisposable
     {
         readonly TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 0);
+        readonly Thread m_oThread;
         public readonly List<string> Mails = new List<string>();
         public int Port => ((IPEndPoint)m_oListener.LocalEndpoint).Port;
 
         public MailServer()
         {
             m_oListener.Start();
-            new Thread(() =>
+            m_oThread = new Thread(() =>
             {
                 try
                 {
@@ -156,8 +178,10 @@ namespace SolsaBex.Tests
                             Session(oClient.GetStream());
                     }
                 }
-                catch (SocketException) { }   // stopped
-            }) { IsBackground = true }.Start();
+                // Mono's stopped listener throws ObjectDisposedException
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is IOException) { }
+            }) { IsBackground = true };
+            m_oThread.Start();
         }
 
         void Session(NetworkStream oStream)
@@ -182,6 +206,10 @@ namespace SolsaBex.Tests
 
         public int Count { get { lock (Mails) return Mails.Count; } }
 
-        public void Dispose() => m_oListener.Stop();
+        public void Dispose()
+        {
+            m_oListener.Stop();
+            m_oThread.Join(5000);
+        }
     }
 }

@@ -28,17 +28,18 @@ namespace SolsaBex.Tests
                 oHost.Form.Get<CheckBox>("checkStateChange").Checked = true;
                 oHost.Form.Handle("cmdNotifySave_Click");
                 ListView oLog = oHost.Form.Get<ListView>("listViewSensorEvents");
+                ListView oEvents = oHost.Form.Get<ListView>("listViewEvents");
 
                 FormHost.Send("SE,00:11,3,2C,1,0,2026-12-13 10:40:00");
-                FormHost.Wait(() => oLog.Items.Count == 1);
+                FormHost.Wait(() => oHost.Sensors.m_oaSensors[3].sState == "Alert");   // set after the rows
                 Assert.Equal(1, oMail.Count);
                 Assert.Contains("Porch", oMail.Mails[0]);
                 Assert.Contains("owner@example.com", oMail.Mails[0]);
-                ListViewItem oRow = oHost.Form.Get<ListView>("listViewEvents").Items[0];
+                ListViewItem oRow = oEvents.Items[0];
                 Assert.Equal(new[] { "Email", "Sent to owner@example.com" }, new[] { oRow.SubItems[1].Text, oRow.SubItems[3].Text });
 
                 FormHost.Send("SE,00:11,3,2C,1,0,2026-12-13 10:41:00");
-                FormHost.Wait(() => oLog.Items.Count == 2);
+                FormHost.Wait(() => oLog.Items.Count == 2 && oEvents.Items.Count == 4 && oEvents.Items[0].SubItems.Count == 4);
                 Assert.Equal("No state change", oLog.Items[1].SubItems[5].Text);
                 Assert.Equal(1, oMail.Count);
             }
@@ -57,7 +58,7 @@ namespace SolsaBex.Tests
                 ListView oEvents = oHost.Form.Get<ListView>("listViewEvents");
 
                 FormHost.Send("SE,00:11,1,1A,0,0,2026-12-13 10:40:00");
-                FormHost.Wait(() => oEvents.Items.Count == 3);
+                FormHost.Wait(() => oHost.Sensors.m_oaSensors[1].sState == "Normal");   // set after the rows
                 Assert.Equal("Email", oEvents.Items[0].SubItems[1].Text);
                 Assert.StartsWith("Failed: ", oEvents.Items[0].SubItems[3].Text);
             }

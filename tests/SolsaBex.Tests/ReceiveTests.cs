@@ -29,11 +29,12 @@ namespace SolsaBex.Tests
             {
                 oHost.Sensors.m_oaSensors[2].sName = "Garage";
                 ListView oLog = oHost.Form.Get<ListView>("listViewSensorEvents");
+                ListView oEvents = oHost.Form.Get<ListView>("listViewEvents");
                 FormHost.Send("SE,00:11,2,1A,1,0,2026-12-13 10:40:00\r\n");
-                FormHost.Wait(() => oLog.Items.Count == 1);
+                FormHost.Wait(() => oHost.Sensors.m_oaSensors[2].sState == "Alert");   // set after the rows
 
                 Assert.Equal(new[] { "2", "Garage", "Alert" }, oLog.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Skip(1).Take(3).Select(s => s.Text));
-                ListViewItem oRow = oHost.Form.Get<ListView>("listViewEvents").Items[0];
+                ListViewItem oRow = oEvents.Items[0];
                 Assert.Equal(new[] { "Sensor", "Garage", "Ch:2, Alert" }, new[] { oRow.SubItems[1].Text, oRow.SubItems[2].Text, oRow.SubItems[3].Text });
                 Assert.Contains(",2,Garage,Alert,False,Alert notify off,00:11,2026-12-13 10:40:00,", File.ReadAllText(sLogFile));
                 Assert.Equal("Alert", oHost.Sensors.m_oaSensors[2].sState);
@@ -46,8 +47,9 @@ namespace SolsaBex.Tests
             using (FormHost oHost = new FormHost())
             {
                 ListView oLog = oHost.Form.Get<ListView>("listViewSensorEvents");
+                ListView oEvents = oHost.Form.Get<ListView>("listViewEvents");
                 FormHost.Send("SE,00:11,0,3B,1,0,2026-12-13 10:41:00");
-                FormHost.Wait(() => oLog.Items.Count == 1);
+                FormHost.Wait(() => oLog.Items.Count == 1 && oEvents.Items.Count == 2 && oEvents.Items[0].SubItems.Count == 4);
                 Assert.Equal("ID 3B", oLog.Items[0].SubItems[2].Text);
                 Assert.Equal("Sensor not registered", oLog.Items[0].SubItems[5].Text);
             }
@@ -78,7 +80,7 @@ namespace SolsaBex.Tests
                 FormHost.Send("SE,00:11,two,1A,1,0,2026-12-13 10:40:00");
                 FormHost.Send("Heartbeat");
                 FormHost.Send("AR Relay Test");
-                FormHost.Wait(() => oEvents.Items.Count == 3);
+                FormHost.Wait(() => oEvents.Items.Count == 3 && oEvents.Items[0].SubItems.Count == 4);
 
                 Assert.Equal(new[] { "Message", "AR Relay Test" }, new[] { oEvents.Items[0].SubItems[1].Text, oEvents.Items[0].SubItems[3].Text });
                 Assert.StartsWith("127.0.0.1:", oEvents.Items[0].SubItems[2].Text);
