@@ -141,10 +141,14 @@ namespace SolsaBex.Tests
                         oStream.Write(ba, 0, ba.Length);
                     }
                 }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is IOException) { }   // stopped
+                catch (Exception e) when (Stopped(e)) { }
             }) { IsBackground = true };
             m_oThread.Start();
         }
+
+        // what a listener's thread meets once Dispose stops the listener (Mono throws
+        // ObjectDisposedException), or when a client breaks off
+        public static bool Stopped(Exception e) => e is SocketException || e is ObjectDisposedException || e is IOException;
 
         // waits for the requests, then stops waiting for any that did not come
         public void Dispose()
@@ -178,8 +182,7 @@ namespace SolsaBex.Tests
                             Session(oClient.GetStream());
                     }
                 }
-                // Mono's stopped listener throws ObjectDisposedException
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is IOException) { }
+                catch (Exception e) when (RequestServer.Stopped(e)) { }
             }) { IsBackground = true };
             m_oThread.Start();
         }
