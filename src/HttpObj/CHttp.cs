@@ -68,16 +68,20 @@ namespace HttpObj
                 req.Credentials = CredentialCache.DefaultCredentials;
 
                 HttpWebResponse rsp = (HttpWebResponse) req.GetResponse();
+                try
+                {
+                    Stream dataStream = rsp.GetResponseStream();
+                    StreamReader reader = new StreamReader(dataStream, System.Text.Encoding.UTF8);
+                    this.m_sResponse = reader.ReadToEnd();
 
-                Stream dataStream = rsp.GetResponseStream();
-                StreamReader reader = new StreamReader(dataStream, System.Text.Encoding.UTF8);
-                this.m_sResponse = reader.ReadToEnd();
-
-                Console.WriteLine(m_sResponse);
-
-                // Clean up the streams and the response.
-                rsp.Close();
-                reader.Close();
+                    Console.WriteLine(m_sResponse);
+                    reader.Close();
+                }
+                finally
+                {
+                    // Clean up the streams and the response, also when the read fails.
+                    rsp.Close();
+                }
 
             }
             catch (WebException exc)

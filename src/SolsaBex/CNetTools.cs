@@ -50,7 +50,15 @@ namespace SolsaBex
             int timeout = 14; // num of ms to timeout at
             // Send can throw PingException. It is not caught here, so it reaches the scan loop in
             // the caller.
-            PingReply reply = pingSender.Send(sIPaddr, timeout, buffer, options);
+            PingReply reply;
+            try
+            {
+                reply = pingSender.Send(sIPaddr, timeout, buffer, options);
+            }
+            finally
+            {
+                pingSender.Dispose();
+            }
             // Only Success counts. TimedOut, unreachable and every other status return false.
             if (reply.Status == IPStatus.Success)
             {
@@ -72,14 +80,15 @@ namespace SolsaBex
         public string TCPHttpCall(string sIPAddr, string sPage)
         {
             string sMsg = "";
+            TcpClient client = new System.Net.Sockets.TcpClient();
             try
             {
                 string sGetMsg = "GET /" + sPage + " HTTP/1.1\r\n";  // simple get request
                 // HTTP/1.1 requires the Host header, and the empty line after it ends the request
-                // headers.
-                string sGetMsg2 = "Host: " + sIPAddr + "\r\n\r\n";
+                // headers. "Connection: close" has the host end the connection after its reply,
+                // which ends the reading below.
+                string sGetMsg2 = "Host: " + sIPAddr + "\r\nConnection: close\r\n\r\n";
 
-                TcpClient client = new System.Net.Sockets.TcpClient();
                 // The 200 ms limit covers the Read only; Connect waits for the system's own
                 // connect timeout.
                 client.ReceiveTimeout = 200;
@@ -101,15 +110,19 @@ namespace SolsaBex
                 stm.Write(ba, 0, ba.Length);
 
                 byte[] bb = new byte[500];   // 500 bytes is enough to hold the version string
-                // A single Read returns whatever arrived first, so the version tag must be within
-                // those first bytes. The byte count it returns is not used.
-                stm.Read(bb, 0, 500);
+                // The reply can come in several pieces: read until the host ends the connection or
+                // the buffer is full, so the version tag must be within the first 500 bytes.
+                int k = 0;
+                int iRead;
+                while (k < 500 && (iRead = stm.Read(bb, k, 500 - k)) > 0)
+                {
+                    k += iRead;
+                }
 
                 client.Close();
 
-                // All 500 bytes are decoded, so any unfilled part of the buffer appears as '\0'
-                // characters after the reply.
-                sMsg = Encoding.UTF8.GetString(bb, 0, 500);
+                // Only the k bytes read are decoded.
+                sMsg = Encoding.UTF8.GetString(bb, 0, k);
 
             }
             catch (Exception e)
@@ -117,6 +130,7 @@ namespace SolsaBex
                 // Any failure, including a refused connection, is logged and turns into an empty
                 // return value.
                 Console.WriteLine("TCPHTTPCall Error: " + e.StackTrace);
+                client.Close();
             }
 
             return sMsg;
@@ -145,20 +159,31 @@ namespace SolsaBex
 
                 // Get the response.
                 response = request.GetResponse();
+                try
+                {
+                    // Get the stream containing content returned by the server.
+                    dataStream = response.GetResponseStream();
 
-                // Get the stream containing content returned by the server.
-                dataStream = response.GetResponseStream();
+                    // Open the stream using a StreamReader for easy access.
+                    reader = new System.IO.StreamReader(dataStream, Encoding.UTF8);
 
-                // Open the stream using a StreamReader for easy access.
-                reader = new System.IO.StreamReader(dataStream, Encoding.UTF8);
-
-                // Read the content.
-                sResponse = reader.ReadToEnd();
-                // An open response holds one of the few connections allowed to the host.
-                response.Close();
+                    // Read the content.
+                    sResponse = reader.ReadToEnd();
+                }
+                finally
+                {
+                    // An open response holds one of the few connections allowed to the host, so
+                    // it is closed also when the read fails.
+                    response.Close();
+                }
             }
             catch (System.Net.WebException ex)
             {
+                // an error status from the host comes with a response, which is closed too
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
                 sError = "CNetTools::getHttpRsp: WebException: " + ex.Message;
                 Console.WriteLine(sError);
                 return false;

@@ -57,6 +57,7 @@ namespace SolsaBex
                 catch (System.Exception)
                 {
                     Console.WriteLine("CUDPServer: Error: Local Host not found");
+                    soUdp.Close();
                     return;
                 }
 
@@ -67,11 +68,14 @@ namespace SolsaBex
 
                 while (true)
                 {
-                    byte[] bytes1 = new byte[256];
+                    // room for the largest datagram, so that none is cut short
+                    byte[] bytes1 = new byte[65536];
                     IPEndPoint iep1 = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
                     EndPoint ep1 = (EndPoint)iep1;
 
-                    soUdp.ReceiveFrom(bytes1, ref ep1);
+                    int iLength = soUdp.ReceiveFrom(bytes1, ref ep1);
+                    // only the bytes received are handed on
+                    Array.Resize(ref bytes1, iLength);
                     Console.WriteLine("Remote IP: " + ep1);
 
                     string s1 = Encoding.ASCII.GetString(bytes1);
@@ -84,6 +88,8 @@ namespace SolsaBex
             {
                 Console.WriteLine("CUDPServer: A Socket Exception has occurred!" + e.ToString());
                 Log("CUDPServer:", "Rx Error:" + e.ToString(), 4);
+                // also when the bind failed, as the port was in use
+                soUdp.Close();
             }
             catch (ObjectDisposedException)
             {

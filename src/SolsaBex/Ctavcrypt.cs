@@ -33,18 +33,19 @@ namespace SolsaBex
                 iMsgAsc = cMsgChar;
                 cKeyChar = char.Parse(strKChar);
                 iMsgAsc += cKeyChar + iLastCSum;
+                // wrapping by 95 keeps the 95 characters from space to '~' apart
                 if (iMsgAsc > 126)
                 {
-                    iMsgAsc -= 94;
+                    iMsgAsc -= 95;
                     if (iMsgAsc > 126)
-                        iMsgAsc -= 94;
+                        iMsgAsc -= 95;
                 }
                 sEMsg += (char)iMsgAsc;
                 iLastCSum = iMsgAsc % 24;
                 iCSum = (iCSum + iMsgAsc) % 1024;
                 
             }
-            sEMsg = "@@@@880000" + (char)iR1 + (char)iR2 + sEMsg;
+            sEMsg = "@@@@880001" + (char)iR1 + (char)iR2 + sEMsg;
 
             Console.WriteLine("sEMsg=" + sEMsg);
             return sEMsg;
@@ -76,6 +77,8 @@ namespace SolsaBex
             }
 
             strKey2add += m_sKey;
+            // "880000" marks the older text, which wrapped by 94 and so gave a space as '~'
+            int iWrap = sMsg.StartsWith("@@@@880000") ? 94 : 95;
 
             iMsgSize = sMsg.Length;
             iKeySize = strKey2add.Length;
@@ -92,11 +95,11 @@ namespace SolsaBex
 
                 iMsgAsc -= iLastCSum;
                 iMsgAsc -= iKeyAsc;
-                if (iMsgAsc < 33)
+                if (iMsgAsc < 127 - iWrap)
                 {
-                    iMsgAsc += 94;
-                    if (iMsgAsc < 33)
-                        iMsgAsc += 94;
+                    iMsgAsc += iWrap;
+                    if (iMsgAsc < 127 - iWrap)
+                        iMsgAsc += iWrap;
                 }
                 sUEMsg += (char)iMsgAsc;
                 iLastCSum = iLKeyAsc % 24;

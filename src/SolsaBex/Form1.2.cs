@@ -126,6 +126,8 @@ namespace SolsaBex
 			int nSensor = 0;
 			try {
 				StreamReader SensorConfigFile = File.OpenText(m_sSensorConfFilename);
+				// the using closes the file also when a line fails to parse
+				using (SensorConfigFile)
 				while ((sLine = SensorConfigFile.ReadLine()) != null) {
 					if (nFoundConfig == false) {
 						nS = sLine.IndexOf("<sensorconf>", 0);
@@ -187,9 +189,6 @@ namespace SolsaBex
 						}
 					}
 				}
-				// Only reached when reading finishes; an exception thrown while parsing leaves the
-				// reader open.
-				SensorConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadSensorConf:", "Error: load user config faild for file: " + m_sSensorConfFilename + " ERROR: " + ex.Message, 1);
 				return false;

@@ -20,13 +20,14 @@ namespace SolsaBex {
 	        int iCommandValue = 0;
             string sCommandName = "";
             cmdSensors.Enabled = false;
+			TcpClient oTcpClient01 = new TcpClient();
 			try
 			{
 				String sGet = "GET /auto.html HTTP/1.1\r\n";
 				// HTTP/1.1 requires a Host header; the blank line after it ends the request
-				// headers.
-				String sHost = "Host: " + txtIP.Text + "\r\n\r\n";
-				TcpClient oTcpClient01 = new TcpClient();
+				// headers. "Connection: close" has the device end the connection after its reply,
+				// which ends the reading below.
+				String sHost = "Host: " + txtIP.Text + "\r\nConnection: close\r\n\r\n";
                 Console.WriteLine("Connecting.....");
 				oTcpClient01.Connect(txtIP.Text, 80);
                 Console.WriteLine("Connected");
@@ -37,11 +38,15 @@ namespace SolsaBex {
 				Byte[] obGet = oAsciiEncoding.GetBytes(sGet);
                 Console.WriteLine("Transmitting.....");
 				oStream.Write(obGet, 0, obGet.Length);
-				// Only one Read is made, so the response is cut at 4800 bytes or at whatever
-				// arrived first. Channels that appear later in the page can then be missing from
-				// the text that is parsed.
+				// The reply can come in several pieces: they are read until the device ends the
+				// connection, up to 4800 bytes. Channels past that are missing from the text parsed.
 				Byte[] oRead = new Byte[4800];
-				int iBytes = oStream.Read(oRead, 0, 4800);
+				int iBytes = 0;
+				int iRead;
+				while (iBytes < 4800 && (iRead = oStream.Read(oRead, iBytes, 4800 - iBytes)) > 0)
+				{
+					iBytes += iRead;
+				}
 				for (int i = 0; i < iBytes; i++)
 				{
 					Console.Write(Convert.ToChar(oRead[i]));
@@ -49,9 +54,8 @@ namespace SolsaBex {
 
 				oTcpClient01.Close();
 
-				// All 4800 bytes are decoded, not only iBytes, so the tail of the buffer is zero
-				// characters. The IndexOf searches pass over them.
-				String sParse = System.Text.Encoding.UTF8.GetString(oRead, 0, 4800);
+				// Only the iBytes read are decoded.
+				String sParse = System.Text.Encoding.UTF8.GetString(oRead, 0, iBytes);
 				bool bparse = ParseHTMLforSensors(sParse);
                 if(!bparse)
                 {
@@ -62,7 +66,7 @@ namespace SolsaBex {
                 {
                     Log("cmdSensors:", "Captured Sensors via HTML from WebIO", CLogger.LOGLEVEL2);
                     // iValue marks success, because the sensor post-processing below runs outside
-                    // the try. An exception thrown there is not caught.
+                    // the try. The parse has checked that its command fields are numbers.
                     iValue = 1;
                 }
 			}
@@ -70,13 +74,14 @@ namespace SolsaBex {
 			{
                 Console.WriteLine("Error..... " + oException.StackTrace);
                 Log("cmdSensors:", "Error capture sensors via html: " + oException.StackTrace, CLogger.LOGLEVEL1);		
+                oTcpClient01.Close();
+                MessageBox.Show("Failed to read the Sensors: " + oException.Message);
 			}
         
             if(iValue==1)
             {
                 // Sensors are indexed from 1 up to getMaxSensors inclusive, so index 0 is never
-                // used. Both command fields must hold integers, or int.Parse throws. A field that
-                // was never filled by the parse also fails here.
+                // used. Both command fields hold integers, as the parse checked.
                 for(int i=1; i <= m_oSensors.getMaxSensors(); i++)
                 {
 			        iCommandValue = int.Parse(m_oSensors.m_oaSensors[i].sAlarmCommand);
@@ -217,6 +222,8 @@ namespace SolsaBex {
 			// previous channel. This skips over that field's value so that "1.</td>" inside
 			// channel 10 or later cannot be matched early.
 			iLastIndex = shtml.IndexOf("2.</td>", iIndex+14);
+			// a page that lacks this channel is not the whole sensor page
+			if (iLastIndex < 0) return false;
 			m_oSensors.m_oaSensors[2].iChannel = 2;
 			iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 			if(iIndex>0)
@@ -300,6 +307,7 @@ namespace SolsaBex {
 			}
 
 			iLastIndex = shtml.IndexOf("3.</td>", iIndex+14);
+			if (iLastIndex < 0) return false;
 			m_oSensors.m_oaSensors[3].iChannel = 3;
 			iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 			if(iIndex>0)
@@ -382,6 +390,7 @@ namespace SolsaBex {
 			}
 
 			iLastIndex = shtml.IndexOf("4.</td>", iIndex+14);
+			if (iLastIndex < 0) return false;
 			m_oSensors.m_oaSensors[4].iChannel = 4;
 			iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 			if(iIndex>0)
@@ -465,6 +474,7 @@ namespace SolsaBex {
 			}
 
 			iLastIndex = shtml.IndexOf("5.</td>", iIndex+14);
+			if (iLastIndex < 0) return false;
 			m_oSensors.m_oaSensors[5].iChannel = 5;
 			iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 			if(iIndex>0)
@@ -550,6 +560,7 @@ namespace SolsaBex {
 				// still finds "6.</td>" and also finds it when the tag is written with spaces or
 				// attributes.
 				iLastIndex = shtml.IndexOf("6.</td", iIndex+14);
+				if (iLastIndex < 0) return false;
 				m_oSensors.m_oaSensors[6].iChannel = 6;
 				iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 				if(iIndex>0)
@@ -633,6 +644,7 @@ namespace SolsaBex {
 				}
 
 				iLastIndex = shtml.IndexOf("7.</td", iIndex+14);
+				if (iLastIndex < 0) return false;
 				m_oSensors.m_oaSensors[7].iChannel = 7;
 				iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 				if(iIndex>0)
@@ -715,6 +727,7 @@ namespace SolsaBex {
 				}
 
 				iLastIndex = shtml.IndexOf("8.</td", iIndex+14);
+				if (iLastIndex < 0) return false;
 				m_oSensors.m_oaSensors[8].iChannel = 8;
 				iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 				if(iIndex>0)
@@ -798,6 +811,7 @@ namespace SolsaBex {
 				}
 
 				iLastIndex = shtml.IndexOf("9.</td", iIndex+14);
+				if (iLastIndex < 0) return false;
 				m_oSensors.m_oaSensors[9].iChannel = 9;
 				iIndex = shtml.IndexOf(">&nbsp;", iLastIndex+1);
 				if(iIndex>0)
@@ -872,7 +886,20 @@ namespace SolsaBex {
 					m_oSensors.m_oaSensors[9].sNormCommand = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
-			// A missing cell leaves that field as it was before.
+			// A missing cell sends the search back to the start of the page, before channel 9.
+			if (iIndex < iLastIndex)
+			{
+				return false;
+			}
+			// The command names are looked up from the command numbers.
+			int iCommand;
+			for (int i = 1; i <= 9; i++)
+			{
+				if (!int.TryParse(m_oSensors.m_oaSensors[i].sAlarmCommand, out iCommand) || !int.TryParse(m_oSensors.m_oaSensors[i].sNormCommand, out iCommand))
+				{
+					return false;
+				}
+			}
 			Log("ParseSensors:", "done", CLogger.LOGLEVEL1);
 			return true;
 	    }

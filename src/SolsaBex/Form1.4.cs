@@ -67,15 +67,16 @@ namespace SolsaBex
 				return;
 			}
 
+			// each label is escaped, so that a space, '&' or '=' in it stays part of its value
 			sUrl = "label.spi?" +
-				"l1=" + txtLbCh1.Text +
-				"&l2=" + txtLbCh2.Text +
-				"&l3=" + txtLbCh3.Text +
-				"&l4=" + txtLbCh4.Text +
-				"&l5=" + txtLbCh5.Text + 
-				"&l6=" + txtLbCh6.Text +
-				"&l7=" + txtLbCh7.Text +
-				"&l8=" + txtLbCh8.Text +
+				"l1=" + Uri.EscapeDataString(txtLbCh1.Text) +
+				"&l2=" + Uri.EscapeDataString(txtLbCh2.Text) +
+				"&l3=" + Uri.EscapeDataString(txtLbCh3.Text) +
+				"&l4=" + Uri.EscapeDataString(txtLbCh4.Text) +
+				"&l5=" + Uri.EscapeDataString(txtLbCh5.Text) + 
+				"&l6=" + Uri.EscapeDataString(txtLbCh6.Text) +
+				"&l7=" + Uri.EscapeDataString(txtLbCh7.Text) +
+				"&l8=" + Uri.EscapeDataString(txtLbCh8.Text) +
 				"&lbevent=2";
 			sUrl = "HTTP://" + g_sWebIOIPaddr + "/" + sUrl;
 			Log ("cmdSendRFLabels:", "URL=" + sUrl, 3);
@@ -101,15 +102,16 @@ namespace SolsaBex
 				return;
 			}
 
+			// each label is escaped, so that a space, '&' or '=' in it stays part of its value
 			sUrl = "label.spi?" +
-				"l1=" + txtLbX1.Text + "&h01=" + comboLbH1.SelectedItem + "&u01=" + comboLbU1.SelectedItem +
-				"&l2=" + txtLbX2.Text + "&h02=" + comboLbH2.SelectedItem + "&u02=" + comboLbU2.SelectedItem +
-				"&l3=" + txtLbX3.Text + "&h03=" + comboLbH3.SelectedItem + "&u03=" + comboLbU3.SelectedItem +
-				"&l4=" + txtLbX4.Text + "&h04=" + comboLbH4.SelectedItem + "&u04=" + comboLbU4.SelectedItem +
-				"&l5=" + txtLbX5.Text + "&h05=" + comboLbH5.SelectedItem + "&u05=" + comboLbU5.SelectedItem + 
-				"&l6=" + txtLbX6.Text + "&h06=" + comboLbH6.SelectedItem + "&u06=" + comboLbU6.SelectedItem +
-				"&l7=" + txtLbX7.Text + "&h07=" + comboLbH7.SelectedItem + "&u07=" + comboLbU7.SelectedItem +
-				"&l8=" + txtLbX8.Text + "&h08=" + comboLbH8.SelectedItem + "&u08=" + comboLbU8.SelectedItem +
+				"l1=" + Uri.EscapeDataString(txtLbX1.Text) + "&h01=" + comboLbH1.SelectedItem + "&u01=" + comboLbU1.SelectedItem +
+				"&l2=" + Uri.EscapeDataString(txtLbX2.Text) + "&h02=" + comboLbH2.SelectedItem + "&u02=" + comboLbU2.SelectedItem +
+				"&l3=" + Uri.EscapeDataString(txtLbX3.Text) + "&h03=" + comboLbH3.SelectedItem + "&u03=" + comboLbU3.SelectedItem +
+				"&l4=" + Uri.EscapeDataString(txtLbX4.Text) + "&h04=" + comboLbH4.SelectedItem + "&u04=" + comboLbU4.SelectedItem +
+				"&l5=" + Uri.EscapeDataString(txtLbX5.Text) + "&h05=" + comboLbH5.SelectedItem + "&u05=" + comboLbU5.SelectedItem + 
+				"&l6=" + Uri.EscapeDataString(txtLbX6.Text) + "&h06=" + comboLbH6.SelectedItem + "&u06=" + comboLbU6.SelectedItem +
+				"&l7=" + Uri.EscapeDataString(txtLbX7.Text) + "&h07=" + comboLbH7.SelectedItem + "&u07=" + comboLbU7.SelectedItem +
+				"&l8=" + Uri.EscapeDataString(txtLbX8.Text) + "&h08=" + comboLbH8.SelectedItem + "&u08=" + comboLbU8.SelectedItem +
 				"&lbevent=1";
 			sUrl = "HTTP://" + g_sWebIOIPaddr + "/" + sUrl;
 			Log ("cmdSendXLabels:", "URL=" + sUrl, 3);
@@ -164,12 +166,13 @@ namespace SolsaBex
 
 			try
 			{
-				// Only FileNotFoundException is caught here, so other IO errors propagate to the
-				// caller.
+				// An IO error, such as a missing file, is logged and gives false; the using closes
+				// the file whatever happens.
 				StreamReader sr = File.OpenText(m_sSensorLogFilename);  
 				listViewSensorEvents.Items.Clear();
 				// Empty lines and lines starting with '#' are skipped. Only lines with exactly 9
 				// comma fields become rows, and others are dropped without notice.
+				using (sr)
 				while ((sLine = sr.ReadLine()) != null) {
 					if (sLine.Length >= 1) {
 						if (!(sLine.Substring(0,1).Equals("#"))) {
@@ -181,9 +184,8 @@ namespace SolsaBex
 						}
 					}
 				}
-				sr.Close();
 			}
-			catch(FileNotFoundException x) 
+			catch(IOException x) 
 			{ 
 				Log ("LoadSensorLog:", "Error: loading sensor log for file: " + m_sSensorLogFilename + " ERROR: " + x.Message, 1);
 				return false;
@@ -252,12 +254,17 @@ namespace SolsaBex
 				sMAC4 = parts[4];
 				sMAC5 = parts[5];
 				// Each part is read as hex and sent as decimal, so "FF" becomes 255.
-				iMAC0 = Convert.ToInt32 (sMAC0,16);
-				iMAC1 = Convert.ToInt32 (sMAC1,16);
-				iMAC2 = Convert.ToInt32 (sMAC2,16);
-				iMAC3 = Convert.ToInt32 (sMAC3,16);
-				iMAC4 = Convert.ToInt32 (sMAC4,16);
-				iMAC5 = Convert.ToInt32 (sMAC5,16);
+				try {
+					iMAC0 = Convert.ToInt32 (sMAC0,16);
+					iMAC1 = Convert.ToInt32 (sMAC1,16);
+					iMAC2 = Convert.ToInt32 (sMAC2,16);
+					iMAC3 = Convert.ToInt32 (sMAC3,16);
+					iMAC4 = Convert.ToInt32 (sMAC4,16);
+					iMAC5 = Convert.ToInt32 (sMAC5,16);
+				} catch (Exception) {
+					MessageBox.Show("MAC address is in wrong format.  Format example: FF:FF:FF:FF:FF:FF");
+					return;
+				}
 			} else {
 				MessageBox.Show("MAC address is in wrong format.  Format example: FF:FF:FF:FF:FF:FF");
 				return;
@@ -276,7 +283,10 @@ namespace SolsaBex
 			}
 
 			// validate Port
-			iPort = int.Parse(sPort);
+			if (!int.TryParse(sPort, out iPort) || iPort < 0 || iPort > 65535) {
+				MessageBox.Show("UDP port is in wrong format.  It is a number from 0 to 65535");
+				return;
+			}
 			// The port goes as two decimal bytes. For 4040, "X4" gives "0FC8", so MSB is 0x0F = 15
 			// and LSB is 0xC8 = 200. For 80 it gives "0050", so MSB is 0 and LSB is 80.
 			sPorthex = iPort.ToString("X4");
@@ -329,16 +339,16 @@ namespace SolsaBex
 			string sWebVersion = string.Empty;
 
 			txtWebIOversion.Text = "";
+			TcpClient tcpc = new TcpClient();
 			// try to connect with http
 			try
 			{
 
 				// HTTP/1.1 requires a Host header, and the empty line after it ends the request
-				// headers.
+				// headers. "Connection: close" has the device end the connection after its reply,
+				// which ends the reading below.
 				string sPage = "GET /index.htm HTTP/1.1\r\n";
-				string sHost = "Host: " + txtIP.Text + "\r\n\r\n";
-
-				TcpClient tcpc = new TcpClient();
+				string sHost = "Host: " + txtIP.Text + "\r\nConnection: close\r\n\r\n";
 
 				Console.WriteLine("Connecting.....");
 				// The device's web page is always queried on port 80.
@@ -356,14 +366,18 @@ namespace SolsaBex
 				stm.Write(ba,0,ba.Length);
 				
 				byte[] bb=new byte[500]; // store / buffer the http response up to X chars
-				// This is a single Read of at most 500 bytes, so the "<version>" tag is only found
-				// if it arrives in that first chunk.
-				int k=stm.Read(bb,0,500);
+				// The reply can come in several pieces: read until the device ends the connection or
+				// 500 bytes are read, so the "<version>" tag is only found within those bytes.
+				int k=0;
+				int iRead;
+				while (k<500 && (iRead=stm.Read(bb,k,500-k))>0) {
+					k+=iRead;
+				}
 				for(int i=0;i<k;i++) {
 					Console.Write(Convert.ToChar(bb[i]));
 				}
 				tcpc.Close();
-				string parsedResult = System.Text.Encoding.UTF8.GetString(bb,0,500);
+				string parsedResult = System.Text.Encoding.UTF8.GetString(bb,0,k);
 				Log("cmdURLconnect:", "RSP=" + parsedResult, 4);
 
 				// check if WebIO responded
@@ -383,6 +397,11 @@ namespace SolsaBex
 			catch(Exception  x)
 			{
 				Console.WriteLine("Error..... " + x.StackTrace);
+				tcpc.Close();
+				// as when the page is not the device's
+				g_sWebIOIPaddr = "";
+				g_bWebIOIPVerified = false;
+				MessageBox.Show ("Failed to connect to " + txtIP.Text + ": " + x.Message);
 			}
 		}
 
@@ -397,9 +416,9 @@ namespace SolsaBex
 				return false;
 			}
 
-			// Takes a fixed 12 characters after the 9-character "<version>" tag. If fewer follow,
-			// Substring throws, and the catch in cmdURLconnect_Click absorbs it.
-			sVersion = sMsg.Substring (iIndex+9, 12);
+			// Takes 12 characters after the 9-character "<version>" tag, or what follows it in a
+			// shorter reply.
+			sVersion = sMsg.Substring (iIndex+9, Math.Min(12, sMsg.Length-iIndex-9));
 			Log ("getWebIOHttpVersion:", "Version=" + sVersion, 3);
 			return true;
 		}
@@ -554,8 +573,11 @@ namespace SolsaBex
 			}
 
 			if (bID) {
-				WebIORegSensor (sChID, sIDdec);
-				MessageBox.Show ("registration of Sensor ID:" + sID + " for Ch# " + sCh + " sent");
+				if (WebIORegSensor (sChID, sIDdec)) {
+					MessageBox.Show ("registration of Sensor ID:" + sID + " for Ch# " + sCh + " sent");
+				} else {
+					MessageBox.Show ("Failed to send the registration of Sensor ID:" + sID + " for Ch# " + sCh);
+				}
 			}
 		}
 
@@ -572,14 +594,14 @@ namespace SolsaBex
 				"&rf3event=2";
 			sMsg = "HTTP://" + g_sWebIOIPaddr + "/" + sMsg;
 			Log ("WebIORegSensor:", "URL=" + sMsg, 3);
-			if (oTool.HTTPRequest(sMsg)) {
+			bool bSent = oTool.HTTPRequest(sMsg);
+			if (bSent) {
 				sResult=oTool.sResponse;
 			} else {
 				sResult=oTool.sError;
 			}
 			Log("WebIORegSensor:", "HTTP RSP=" + sResult, 4);
-			// Returns true whatever the HTTP result. The outcome is only logged.
-			return true;
+			return bSent;
 		}
 
 		private void cmdSaveSensorReg_Click(object sender, System.EventArgs e)
@@ -653,15 +675,16 @@ namespace SolsaBex
 
 			// lbevent selects which label set the device updates: 1 for X10, 2 for sensors, 3 for
 			// expansion relays and inputs.
+			// each label is escaped, so that a space, '&' or '=' in it stays part of its value
 			sUrl = "label.spi?" +
-				"l1=" + txtExpR1Label.Text +
-				"&l2=" + txtExpR2Label.Text +
-				"&l3=" + txtExpR3Label.Text +
-				"&l4=" + txtExpR4Label.Text +
-				"&l5=" + txtExpIn1Label.Text + 
-				"&l6=" + txtExpIn2Label.Text +
-				"&l7=" + txtExpIn3Label.Text +
-				"&l8=" + txtExpIn4Label.Text +
+				"l1=" + Uri.EscapeDataString(txtExpR1Label.Text) +
+				"&l2=" + Uri.EscapeDataString(txtExpR2Label.Text) +
+				"&l3=" + Uri.EscapeDataString(txtExpR3Label.Text) +
+				"&l4=" + Uri.EscapeDataString(txtExpR4Label.Text) +
+				"&l5=" + Uri.EscapeDataString(txtExpIn1Label.Text) + 
+				"&l6=" + Uri.EscapeDataString(txtExpIn2Label.Text) +
+				"&l7=" + Uri.EscapeDataString(txtExpIn3Label.Text) +
+				"&l8=" + Uri.EscapeDataString(txtExpIn4Label.Text) +
 				"&lbevent=3" +
 				"&h01=" + comboIn1House.SelectedItem + "&u01=" + comboIn1Unit.SelectedItem +
 				"&h02=" + comboIn2House.SelectedItem + "&u02=" + comboIn2Unit.SelectedItem +

@@ -349,7 +349,7 @@ namespace SolsaBex
                 // Both steps share one try, so if the delete throws, the move is skipped. Any
                 // failure only goes to the console, and startup carries on and opens a new log
                 // either way.
-                File.Delete(m_sFilepath + "\\" + m_sAppName + "_.log");
+                File.Delete(m_sFilepath + "\\" + m_sAppName + "_1.log");
                 File.Move(m_sFilepath + "\\" + m_sAppName + ".log", Application.StartupPath + "\\" + m_sAppName + "_1.log");
             }
             catch (Exception ex)
@@ -819,6 +819,7 @@ namespace SolsaBex
                     checkBoxStartup.Checked = true;
                     Log("StartupState", "LocalMachine=true", CLogger.LOGLEVEL3);
                 }
+                key.Close();
             }
             catch
             {
@@ -838,6 +839,7 @@ namespace SolsaBex
                     checkBoxStartupCurUser.Checked = true;
                     Log("StartupState", "CurrentUser=true", CLogger.LOGLEVEL3);
                 }
+                key.Close();
             }
             catch
             {
@@ -856,6 +858,7 @@ namespace SolsaBex
                 Microsoft.Win32.RegistryKey key;
                 key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 key.SetValue("KEWebIOv4", Application.ExecutablePath.ToString());
+                key.Close();
             }
             catch
             {
@@ -868,6 +871,7 @@ namespace SolsaBex
                 // here leaves this handler.
                 key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 key.SetValue("KEWebIOv4", Application.ExecutablePath.ToString());
+                key.Close();
             }
             StartupState();
         }
@@ -881,6 +885,7 @@ namespace SolsaBex
                 // Passing false means a missing value is not an error. Both hives are cleared on
                 // their own, so a failure in one still lets the other be removed.
                 key.DeleteValue("KEWebIOv4", false);
+                key.Close();
             }
             catch
             {
@@ -891,6 +896,7 @@ namespace SolsaBex
                 Microsoft.Win32.RegistryKey key;
                 key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 key.DeleteValue("KEWebIOv4", false);
+                key.Close();
             }
             catch
             {
@@ -951,7 +957,7 @@ namespace SolsaBex
             {
 
                 // The filename is relative, so it resolves against the current working directory,
-                // not m_sFilepath.
+                // which Main sets to m_sFilepath.
                 TextWriter tw = File.CreateText(this.m_sAppConfigFilename);
                 // This version line is written first, ahead of all the settings.
                 tw.WriteLine("confversion=1.00");

@@ -26,6 +26,9 @@ namespace SolsaBex
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // The files are read and written by bare name, so they are kept in the program's
+            // folder also when it is started from elsewhere, as at logon through the Run key.
+            Environment.CurrentDirectory = Application.StartupPath;
             // Form1 is the startup form, and the application exits when it closes.
             Application.Run(new Form1());
         }

@@ -228,6 +228,7 @@ namespace SolsaBex
                 txtLocalIPAddrs.Refresh();
             }
             // The ListBox shows each IPAddress through its ToString.
+            listLocalIPAddrs.Items.Clear();
             listLocalIPAddrs.Items.AddRange(arrIP);
 
         }
@@ -270,8 +271,8 @@ namespace SolsaBex
             }
             
             // The offset 9 is the length of "<version>". For example, a tag at index 100 gives
-            // Substring(109, 14). Fewer than 14 characters after the tag makes Substring throw.
-            sVersion = sMsg.Substring(ind + 9, 14);
+            // Substring(109, 14). A shorter reply gives what follows the tag.
+            sVersion = sMsg.Substring(ind + 9, Math.Min(14, sMsg.Length - ind - 9));
             
             Log("getWebIOHttpVersion:", "Version=" + sVersion, 7);
 

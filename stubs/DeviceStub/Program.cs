@@ -87,7 +87,7 @@ namespace DeviceStub
             byte[] baBody = Encoding.ASCII.GetBytes(sBody);
             byte[] baReply = Encoding.ASCII.GetBytes("HTTP/1.0 " + sStatus + "\r\nContent-Type: text/html\r\nContent-Length: " +
                 baBody.Length + "\r\nConnection: close\r\n\r\n" + sBody);
-            oStream.Write(baReply, 0, baReply.Length);   // one write: the program makes a single Read
+            oStream.Write(baReply, 0, baReply.Length);   // one write, as the device does
         }
 
         static Dictionary<string, string> ParseQuery(string sQuery)

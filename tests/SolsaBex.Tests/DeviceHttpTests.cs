@@ -9,13 +9,13 @@ namespace SolsaBex.Tests
     public class DeviceHttpTests
     {
         // the device's sensor table: per channel "n.</td>" and eight "&nbsp; value" cells
-        static string SensorPage()
+        static string SensorPage(int iChannels = 9, string sAlarmCommand5 = "21")
         {
             StringBuilder sb = new StringBuilder("<html><body><table>");
-            for (int i = 1; i <= 9; i++)
+            for (int i = 1; i <= iChannels; i++)
             {
                 sb.Append("<tr><td>" + i + ".</td>");
-                foreach (string sCell in new[] { "Room " + i, "B", i.ToString(), "21", "1", "C", "1" + i, "5" })
+                foreach (string sCell in new[] { "Room " + i, "B", i.ToString(), i == 5 ? sAlarmCommand5 : "21", "1", "C", "1" + i, "5" })
                     sb.Append("<td>&nbsp; " + sCell + "</td>");
                 sb.Append("</tr>");
             }
@@ -41,13 +41,15 @@ namespace SolsaBex.Tests
         }
 
         [Fact]
-        public void SensorPageWithoutChannelOne_IsAFailure_AndChangesNothing()
+        public void SensorPageLackingAChannelOrACommandNumber_IsAFailure()
         {
             using (FormHost oHost = new FormHost())
             {
                 oHost.Sensors.m_oaSensors[1].sName = "Hall";
                 Assert.False((bool)oHost.Form.Call("ParseHTMLforSensors", "<html><td>&nbsp; Other page</td></html>"));
-                Assert.Equal("Hall", oHost.Sensors.m_oaSensors[1].sName);
+                Assert.Equal("Hall", oHost.Sensors.m_oaSensors[1].sName);   // nothing changed
+                Assert.False((bool)oHost.Form.Call("ParseHTMLforSensors", SensorPage(8)));
+                Assert.False((bool)oHost.Form.Call("ParseHTMLforSensors", SensorPage(9, "On")));
             }
         }
 
@@ -77,6 +79,22 @@ namespace SolsaBex.Tests
                 for (int i = 1; i <= 3; i++)
                     oHost.Form.Call("WebIORegSensor", (100 + i).ToString(), "26");
                 Assert.StartsWith("GET /rfs.spi?u04=103&u05=26&rf3event=2 HTTP/", oDevice.RequestLines[2]);
+            }
+        }
+
+        [Fact]
+        public void Search_ReadsAReplySentInTwoPieces_AndAShortVersion()
+        {
+            using (RequestServer oDevice = new RequestServer("<html><version>4.01", 2, bInTwoPieces: true))
+            using (frmIPSearch oSearch = new frmIPSearch())
+            {
+                string sReply = new CNetTools().TCPHttpCall("127.0.0.1", "index.htm");
+                Assert.StartsWith("HTTP/1.0 200 OK", sReply);
+                Assert.EndsWith("\r\n\r\n<html><version>4.01", sReply);
+
+                oSearch.Get<TextBox>("txtURL").Text = "http://127.0.0.1/index.htm";
+                oSearch.Handle("button1_Click");
+                Assert.Equal("4.01", oSearch.Get<TextBox>("txtWebIOversion").Text);
             }
         }
     }

@@ -114,7 +114,7 @@ namespace SolsaBex.Tests
 
     /// <summary>
     /// Answers HTTP requests on 127.0.0.1:80 with the given page in one write, as the device
-    /// does, and keeps their request lines.
+    /// does, or with the page a moment after the headers, and keeps their request lines.
     /// </summary>
     sealed class RequestServer : IDisposable
     {
@@ -123,7 +123,7 @@ namespace SolsaBex.Tests
         public readonly List<string> RequestLines = new List<string>();
         public string RequestLine => RequestLines[0];
 
-        public RequestServer(string sPage, int iRequests = 1)
+        public RequestServer(string sPage, int iRequests = 1, bool bInTwoPieces = false)
         {
             m_oListener.Start();
             m_oThread = new Thread(() =>
@@ -137,7 +137,14 @@ namespace SolsaBex.Tests
                         StreamReader oReader = new StreamReader(oStream, Encoding.ASCII);
                         RequestLines.Add(oReader.ReadLine());
                         while (oReader.ReadLine()?.Length > 0) { }
-                        byte[] ba = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + sPage.Length + "\r\nConnection: close\r\n\r\n" + sPage);
+                        string sReply = "HTTP/1.0 200 OK\r\nContent-Length: " + sPage.Length + "\r\nConnection: close\r\n\r\n";
+                        if (bInTwoPieces)
+                        {
+                            oStream.Write(Encoding.ASCII.GetBytes(sReply), 0, sReply.Length);
+                            Thread.Sleep(200);
+                            sReply = "";
+                        }
+                        byte[] ba = Encoding.ASCII.GetBytes(sReply + sPage);
                         oStream.Write(ba, 0, ba.Length);
                     }
                 }

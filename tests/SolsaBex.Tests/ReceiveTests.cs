@@ -80,11 +80,14 @@ namespace SolsaBex.Tests
                 FormHost.Send("SE,00:11,two,1A,1,0,2026-12-13 10:40:00");
                 FormHost.Send("Heartbeat");
                 FormHost.Send("AR Relay Test");
-                FormHost.Wait(() => oEvents.Items.Count == 3 && oEvents.Items[0].SubItems.Count == 4);
+                string sLong = "AR Relay Test " + new string('.', 300);
+                FormHost.Send(sLong);
+                FormHost.Wait(() => oEvents.Items.Count == 4 && oEvents.Items[0].SubItems.Count == 4);
 
-                Assert.Equal(new[] { "Message", "AR Relay Test" }, new[] { oEvents.Items[0].SubItems[1].Text, oEvents.Items[0].SubItems[3].Text });
-                Assert.StartsWith("127.0.0.1:", oEvents.Items[0].SubItems[2].Text);
-                Assert.Equal("Heartbeat", oEvents.Items[1].SubItems[1].Text);
+                Assert.Equal(sLong, oEvents.Items[0].SubItems[3].Text);   // longer than 256 bytes
+                Assert.Equal(new[] { "Message", "AR Relay Test" }, new[] { oEvents.Items[1].SubItems[1].Text, oEvents.Items[1].SubItems[3].Text });
+                Assert.StartsWith("127.0.0.1:", oEvents.Items[1].SubItems[2].Text);
+                Assert.Equal("Heartbeat", oEvents.Items[2].SubItems[1].Text);
                 Assert.NotEqual("NA", oHost.Form.Get<Label>("lbHeartDT").Text);
             }
         }

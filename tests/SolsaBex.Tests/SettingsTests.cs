@@ -15,7 +15,7 @@ namespace SolsaBex.Tests
     public class SettingsTests
     {
         [Fact]
-        public void AccountSave_LoadsBackTheSamePassword_AlsoWhenItsEncodingHoldsCommaOrEquals()
+        public void AccountSave_LoadsBackTheSamePassword_WithASpace_AlsoWhenItsEncodingHoldsCommaOrEquals()
         {
             using (FormHost oHost = new FormHost())
             {
@@ -27,7 +27,7 @@ namespace SolsaBex.Tests
                 for (int i = 0; !oHost.Read("account.conf").Split('\n').Any(s => s.StartsWith("AEP,") && s.IndexOfAny(",=".ToCharArray(), 4) > 0); i++)
                 {
                     Assert.True(i < 1000, "no encoding with , or = came up");
-                    sPassword = "Pa55,w=rd" + i;
+                    sPassword = "Pa55, w=rd" + i;
                     oForm.Get<TextBox>("txtAccountPwd").Text = sPassword;
                     oForm.Get<TextBox>("txtPwd2").Text = sPassword;
                     Assert.True((bool)oForm.Call("SaveAccountConf"));
@@ -40,6 +40,8 @@ namespace SolsaBex.Tests
                 Assert.Equal("127.0.0.1", oHost.Form.Get<TextBox>("txtAccountEmailServer").Text);
                 Assert.Equal("2525", oHost.Form.Get<TextBox>("txtAccountEmailServerPort").Text);
             }
+            // a password saved in the earlier encoding reads as before
+            Assert.Equal("Pa55~w0rd", new Ctavcrypt().tdecrypt(@"@@@@880000f\Xo+8kvAuo"));
         }
 
         [Fact]
