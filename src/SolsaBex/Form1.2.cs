@@ -28,6 +28,8 @@ namespace SolsaBex
 			Log("LoadAppConfig:", "start", 2);
 			try {
 				StreamReader appConfigFile = File.OpenText(m_sAppConfigFilename);
+				// the using closes the file also when a line fails to parse
+				using (appConfigFile)
 				while ((sLine = appConfigFile.ReadLine()) != null) {
 					if (sLine.Length >= 1 && !sLine.Substring(0, 1).Equals("#")) {
 						sa = sLine.Split(delimiterChars, 20);
@@ -97,7 +99,6 @@ namespace SolsaBex
 						}
 					}
 				}
-				appConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadAppConfig:", "Error: load config faild for file: " + m_sAppConfigFilename + " ERROR: " + ex.Message, 1);
 			}
@@ -233,6 +234,8 @@ namespace SolsaBex
 
 			try {
 				StreamReader AccountConfigFile = File.OpenText(m_sAccountConfFilename);
+				// the using closes the file also when a line fails to parse
+				using (AccountConfigFile)
 				while ((sLine = AccountConfigFile.ReadLine()) != null) {
 					if (nFoundConfig == false) {
 						nS = sLine.IndexOf("<accountconf>", 0);
@@ -264,7 +267,6 @@ namespace SolsaBex
 						}
 					}
 				}
-				AccountConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadAccountConf:", "Error: load Account config failed for file: " + m_sAccountConfFilename + " ERROR: " + ex.Message, 1);
 			}
@@ -295,6 +297,8 @@ namespace SolsaBex
 			int nS = 0;
 			try {
 				StreamReader LabelsConfigFile = File.OpenText(m_sLabelsConfFilename);
+				// the using closes the file also when a line fails to parse
+				using (LabelsConfigFile)
 				while ((sLine = LabelsConfigFile.ReadLine()) != null) {
 					if (sLine.Length >= 1 && !sLine.Substring(0, 1).Equals("#")) {
 						nS = sLine.IndexOf("<x10labels>", 0);
@@ -376,7 +380,6 @@ namespace SolsaBex
 						}
 					}
 				}
-				LabelsConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadLabelsConf:", "Error: load user labels failed for file: " + m_sLabelsConfFilename + " ERROR: " + ex.Message, 1);
 				return false;
@@ -402,6 +405,8 @@ namespace SolsaBex
 			int nS = 0;
 			try {
 				StreamReader LabelsConfigFile = File.OpenText(m_sExpLabelsConfFilename);
+				// the using closes the file also when a line fails to parse
+				using (LabelsConfigFile)
 				while ((sLine = LabelsConfigFile.ReadLine()) != null) {
 					if (sLine.Length >= 1 && !sLine.Substring(0, 1).Equals("#")) {
 						nS = sLine.IndexOf("<relaylabels>", 0);
@@ -454,7 +459,6 @@ namespace SolsaBex
 						}
 					}
 				}
-				LabelsConfigFile.Close();
 			} catch (FileNotFoundException ex) {
 				Log("LoadExpLabelsConf:", "Error: load user labels failed for file: " + m_sExpLabelsConfFilename + " ERROR: " + ex.Message, 1);
 				return false;
