@@ -110,14 +110,8 @@ namespace SolsaBex
                 stm.Write(ba, 0, ba.Length);
 
                 byte[] bb = new byte[500];   // 500 bytes is enough to hold the version string
-                // The reply can come in several pieces: read until the host ends the connection or
-                // the buffer is full, so the version tag must be within the first 500 bytes.
-                int k = 0;
-                int iRead;
-                while (k < 500 && (iRead = stm.Read(bb, k, 500 - k)) > 0)
-                {
-                    k += iRead;
-                }
+                // The version tag must be within the first 500 bytes of the reply.
+                int k = ReadReply(stm, bb);
 
                 client.Close();
 
@@ -134,6 +128,19 @@ namespace SolsaBex
             }
 
             return sMsg;
+        }
+
+        // Reads a reply, which can come in several pieces, until the host ends the connection or
+        // the buffer is full, and returns the number of bytes read.
+        public static int ReadReply(Stream stm, byte[] baBuffer)
+        {
+            int iCount = 0;
+            int iRead;
+            while (iCount < baBuffer.Length && (iRead = stm.Read(baBuffer, iCount, baBuffer.Length - iCount)) > 0)
+            {
+                iCount += iRead;
+            }
+            return iCount;
         }
 
         // MAKES HTTP request to the given URL and puts the page into sResponse

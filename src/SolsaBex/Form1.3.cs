@@ -38,15 +38,10 @@ namespace SolsaBex {
 				Byte[] obGet = oAsciiEncoding.GetBytes(sGet);
                 Console.WriteLine("Transmitting.....");
 				oStream.Write(obGet, 0, obGet.Length);
-				// The reply can come in several pieces: they are read until the device ends the
-				// connection, up to 4800 bytes. Channels past that are missing from the text parsed.
+				// The reply is read whole up to 4800 bytes. Channels past that are missing from the
+				// text parsed.
 				Byte[] oRead = new Byte[4800];
-				int iBytes = 0;
-				int iRead;
-				while (iBytes < 4800 && (iRead = oStream.Read(oRead, iBytes, 4800 - iBytes)) > 0)
-				{
-					iBytes += iRead;
-				}
+				int iBytes = CNetTools.ReadReply(oStream, oRead);
 				for (int i = 0; i < iBytes; i++)
 				{
 					Console.Write(Convert.ToChar(oRead[i]));

@@ -366,13 +366,9 @@ namespace SolsaBex
 				stm.Write(ba,0,ba.Length);
 				
 				byte[] bb=new byte[500]; // store / buffer the http response up to X chars
-				// The reply can come in several pieces: read until the device ends the connection or
-				// 500 bytes are read, so the "<version>" tag is only found within those bytes.
-				int k=0;
-				int iRead;
-				while (k<500 && (iRead=stm.Read(bb,k,500-k))>0) {
-					k+=iRead;
-				}
+				// The reply is read whole up to 500 bytes, so the "<version>" tag is only found
+				// within those bytes.
+				int k=CNetTools.ReadReply(stm,bb);
 				for(int i=0;i<k;i++) {
 					Console.Write(Convert.ToChar(bb[i]));
 				}
