@@ -87,7 +87,7 @@ namespace HttpObj
             catch (WebException exc)
             {
                 Console.WriteLine("CHTTP::getHttpRsp: Exception: " + exc.Message);
-                Log("getHttpRsp", "    Exception: " + exc.Message, 6);
+                Log("getHttpRsp", "    Exception: " + exc.Message, CLogger.LOGLEVEL6);
                 bStatus = false;
             }
             return bStatus;

@@ -87,7 +87,7 @@ namespace SolsaBex
             catch (SocketException e)
             {
                 Console.WriteLine("CUDPServer: A Socket Exception has occurred!" + e.ToString());
-                Log("CUDPServer:", "Rx Error:" + e.ToString(), 4);
+                Log("CUDPServer:", "Rx Error:" + e.ToString(), CLogger.LOGLEVEL4);
                 // also when the bind failed, as the port was in use
                 soUdp.Close();
             }

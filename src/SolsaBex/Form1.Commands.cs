@@ -49,9 +49,9 @@ namespace SolsaBex
 				sw.WriteLine ("</sensorlabels>");
 
 				sw.Close ();
-				Log ("SaveLabelsToFile:", m_sLabelsConfFilename, 2);
+				Log ("SaveLabelsToFile:", m_sLabelsConfFilename, CLogger.LOGLEVEL2);
 			} catch (Exception e) {
-				Log ("SaveLabelsToFile:", "filename=" + m_sLabelsConfFilename + " error: " + e.Message, 1);
+				Log ("SaveLabelsToFile:", "filename=" + m_sLabelsConfFilename + " error: " + e.Message, CLogger.LOGLEVEL1);
 			}
 		}
 
@@ -61,7 +61,7 @@ namespace SolsaBex
 			string sResult="";
 			CNetTools oTool = new CNetTools();
 
-			Log ("cmdSendRFLabels:", "start", 2);
+			Log ("cmdSendRFLabels:", "start", CLogger.LOGLEVEL2);
 			
 			if (!PreConnectToWebIO ()) {
 				return;
@@ -79,7 +79,7 @@ namespace SolsaBex
 				"&l8=" + Uri.EscapeDataString(txtLbCh8.Text) +
 				"&lbevent=2";
 			sUrl = "HTTP://" + g_sWebIOIPaddr + "/" + sUrl;
-			Log ("cmdSendRFLabels:", "URL=" + sUrl, 3);
+			Log ("cmdSendRFLabels:", "URL=" + sUrl, CLogger.LOGLEVEL3);
 			if (oTool.HTTPRequest(sUrl)) {
 				sResult=oTool.sResponse;
 				MessageBox.Show("Labels Sent");
@@ -87,7 +87,7 @@ namespace SolsaBex
 				sResult=oTool.sError;
 				MessageBox.Show("Failed to send RF Labels: " + sResult);
 			}
-			Log("cmdSendRFLabels:", "HTTP RSP=" + sResult, 3);
+			Log("cmdSendRFLabels:", "HTTP RSP=" + sResult, CLogger.LOGLEVEL3);
 		}
 
 		private void cmdSendXLabels_Click(object sender, System.EventArgs e)
@@ -96,7 +96,7 @@ namespace SolsaBex
 			string sResult="";
 			CNetTools oTool = new CNetTools();
 
-			Log ("cmdSendxLabels:", "start", 2);
+			Log ("cmdSendxLabels:", "start", CLogger.LOGLEVEL2);
 
 			if (!PreConnectToWebIO ()) {
 				return;
@@ -114,7 +114,7 @@ namespace SolsaBex
 				"&l8=" + Uri.EscapeDataString(txtLbX8.Text) + "&h08=" + comboLbH8.SelectedItem + "&u08=" + comboLbU8.SelectedItem +
 				"&lbevent=1";
 			sUrl = "HTTP://" + g_sWebIOIPaddr + "/" + sUrl;
-			Log ("cmdSendXLabels:", "URL=" + sUrl, 3);
+			Log ("cmdSendXLabels:", "URL=" + sUrl, CLogger.LOGLEVEL3);
 			if (oTool.HTTPRequest(sUrl)) {
 				sResult=oTool.sResponse;
 				MessageBox.Show("Labels Sent");
@@ -122,7 +122,7 @@ namespace SolsaBex
 				sResult=oTool.sError;
 				MessageBox.Show("Failed to send X10 Labels: " + sResult);
 			}
-			Log("cmdSendxLabels:", "HTTP RSP=" + sResult, 3);
+			Log("cmdSendxLabels:", "HTTP RSP=" + sResult, CLogger.LOGLEVEL3);
 		}
 
 		private void listViewSensorEvents_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)
@@ -187,7 +187,7 @@ namespace SolsaBex
 			}
 			catch(IOException x) 
 			{ 
-				Log ("LoadSensorLog:", "Error: loading sensor log for file: " + m_sSensorLogFilename + " ERROR: " + x.Message, 1);
+				Log ("LoadSensorLog:", "Error: loading sensor log for file: " + m_sSensorLogFilename + " ERROR: " + x.Message, CLogger.LOGLEVEL1);
 				return false;
 			}
 			return true;
@@ -242,7 +242,7 @@ namespace SolsaBex
 			int iPortLSB=0;
 			CNetTools oTool = new CNetTools();
 
-			Log ("cmdSetupUDP:", "start", 2);
+			Log ("cmdSetupUDP:", "start", CLogger.LOGLEVEL2);
 
 			// validate MAC format
 			parts = sMAC.Split (delim,20);  
@@ -310,7 +310,7 @@ namespace SolsaBex
 				"&u08=" + iPortMSB.ToString() +
 				"&ipevent=3";
 			sMsg = "HTTP://" + g_sWebIOIPaddr + "/" + sMsg;
-			Log ("cmdSendXLabels:", "URL=" + sMsg, 3);
+			Log ("cmdSendXLabels:", "URL=" + sMsg, CLogger.LOGLEVEL3);
 			if (oTool.HTTPRequest(sMsg)) {
 				sResult = oTool.sResponse;
 				MessageBox.Show("Network Settings Sent");
@@ -322,7 +322,7 @@ namespace SolsaBex
 			// update local copy of settings
 			SaveAppConfig();
 
-			Log("cmdSendxLabels:", "HTTP RSP=" + sResult, 4);
+			Log("cmdSendxLabels:", "HTTP RSP=" + sResult, CLogger.LOGLEVEL4);
 		}
 
 		private void cmdUDPDefaults_Click(object sender, System.EventArgs e)
@@ -374,11 +374,11 @@ namespace SolsaBex
 				}
 				tcpc.Close();
 				string parsedResult = System.Text.Encoding.UTF8.GetString(bb,0,k);
-				Log("cmdURLconnect:", "RSP=" + parsedResult, 4);
+				Log("cmdURLconnect:", "RSP=" + parsedResult, CLogger.LOGLEVEL4);
 
 				// check if WebIO responded
 				if (!(getWebIOHttpVersion (parsedResult, ref sWebVersion))) {
-					Log ("cmdURLconnect:", "Failed to find WebIO as URL", 3);
+					Log ("cmdURLconnect:", "Failed to find WebIO as URL", CLogger.LOGLEVEL3);
 					// Clearing the address makes PreConnectToWebIO refuse every later send until a
 					// connect succeeds.
 					g_sWebIOIPaddr = "";
@@ -405,17 +405,17 @@ namespace SolsaBex
 		{
 			sVersion = String.Empty;
 			int iIndex = 0;
-			Log ("getWebIOHttpVersion:", "msg=" + sMsg, 2);
+			Log ("getWebIOHttpVersion:", "msg=" + sMsg, CLogger.LOGLEVEL2);
 			iIndex = sMsg.IndexOf ("<version>",0);
 			if (iIndex < 0) {
-				Log ("getWebIOHttpVersion:", "no Version in Http Rsp found", 3);
+				Log ("getWebIOHttpVersion:", "no Version in Http Rsp found", CLogger.LOGLEVEL3);
 				return false;
 			}
 
 			// Takes 12 characters after the 9-character "<version>" tag, or what follows it in a
 			// shorter reply.
 			sVersion = sMsg.Substring (iIndex+9, Math.Min(12, sMsg.Length-iIndex-9));
-			Log ("getWebIOHttpVersion:", "Version=" + sVersion, 3);
+			Log ("getWebIOHttpVersion:", "Version=" + sVersion, CLogger.LOGLEVEL3);
 			return true;
 		}
 
@@ -435,14 +435,14 @@ namespace SolsaBex
 			// The button caption doubles as the start/stop state, so changing this text or the one
 			// set below breaks the toggle.
 			if (cmdFindWebIO.Text.Equals ("Find WebIO")) {
-				Log ("cmdFindWebIO:", "start", 2);
+				Log ("cmdFindWebIO:", "start", CLogger.LOGLEVEL2);
 				cmdFindWebIO.Text = "Stop Looking";
 				txtIP.Text = "Waiting For WebIO...";
 				m_oUDPServer = new CUDPServer(new CallBack(this.UDPReceiveDataCB));
 				m_oUDPServer.UDPServerStart (m_iUDPServerPort);
 				MessageBox.Show ("Reboot WebIO to transmit its IP address.\nNOTE: Windows or a Firewall may attempt to block UDP Port " + sUDPPorts + " used by WebIO to send it's IP address.\nPlease Allow access to this port listener before rebooting WebIO.");
 			} else {
-				Log ("cmdFindWebIO:", "stopped", 2);
+				Log ("cmdFindWebIO:", "stopped", CLogger.LOGLEVEL2);
 				m_oUDPServer.UDPServerStop ();
 				cmdFindWebIO.Text = "Find WebIO";
 			}
@@ -476,7 +476,7 @@ namespace SolsaBex
 		{
 			byte[] bytes = System.Text.Encoding.ASCII.GetBytes ("AR Relay Test");
 			UDPSendRaw (bytes);
-			Log ("cmdRelayTest:", "sent", 2);
+			Log ("cmdRelayTest:", "sent", CLogger.LOGLEVEL2);
 		}
 
 		private void cmdSaveRelay_Click(object sender, System.EventArgs e)
@@ -508,7 +508,7 @@ namespace SolsaBex
 				CApp.iHeartbeatMinuteTick = 0;  // reset interval tick
 				byte[] bytes = System.Text.Encoding.ASCII.GetBytes ("Heartbeat");
 				UDPSendRaw (bytes);
-				Log ("timerHeartBeat:", "sent", 4);
+				Log ("timerHeartBeat:", "sent", CLogger.LOGLEVEL4);
 			}
 		}
 
@@ -523,7 +523,7 @@ namespace SolsaBex
 			int iIDdec=0;
 			bool bID=false;
 
-			Log ("cmdRegS1:", "start", 2);
+			Log ("cmdRegS1:", "start", CLogger.LOGLEVEL2);
 
 			// SelectedIndex is 0-based, so channel runs 1-8. Channel 3 gives label id 103. With no
 			// selection, iCh is 0 and no textbox is read.
@@ -583,20 +583,20 @@ namespace SolsaBex
 			string sResult="";
 			CNetTools oTool = new CNetTools();
 
-			Log ("WebIORegSensor:", "Ch:" + sCh + ", ID:" + sIDdec, 2);
+			Log ("WebIORegSensor:", "Ch:" + sCh + ", ID:" + sIDdec, CLogger.LOGLEVEL2);
 			sMsg = "rfs.spi?" +
 				"u04=" + sCh +
 				"&u05=" + sIDdec +
 				"&rf3event=2";
 			sMsg = "HTTP://" + g_sWebIOIPaddr + "/" + sMsg;
-			Log ("WebIORegSensor:", "URL=" + sMsg, 3);
+			Log ("WebIORegSensor:", "URL=" + sMsg, CLogger.LOGLEVEL3);
 			bool bSent = oTool.HTTPRequest(sMsg);
 			if (bSent) {
 				sResult=oTool.sResponse;
 			} else {
 				sResult=oTool.sError;
 			}
-			Log("WebIORegSensor:", "HTTP RSP=" + sResult, 4);
+			Log("WebIORegSensor:", "HTTP RSP=" + sResult, CLogger.LOGLEVEL4);
 			return bSent;
 		}
 
@@ -651,9 +651,9 @@ namespace SolsaBex
 				sw.WriteLine ("</explabels>");
 
 				sw.Close ();
-				Log ("SaveExpLabelsToFile:", m_sExpLabelsConfFilename, 2);
+				Log ("SaveExpLabelsToFile:", m_sExpLabelsConfFilename, CLogger.LOGLEVEL2);
 			} catch (Exception e) {
-				Log ("SaveExpLabelsToFile:", "filename=" + m_sExpLabelsConfFilename + " error: " + e.Message, 1);
+				Log ("SaveExpLabelsToFile:", "filename=" + m_sExpLabelsConfFilename + " error: " + e.Message, CLogger.LOGLEVEL1);
 			}
 		}
 
@@ -663,7 +663,7 @@ namespace SolsaBex
 			string sResult="";
 			CNetTools oTool = new CNetTools();
 
-			Log ("cmdSendExpLabels:", "start", 2);
+			Log ("cmdSendExpLabels:", "start", CLogger.LOGLEVEL2);
 
 			if (!PreConnectToWebIO ()) {
 				return;
@@ -687,7 +687,7 @@ namespace SolsaBex
 				"&h03=" + comboIn3House.SelectedItem + "&u03=" + comboIn3Unit.SelectedItem +
 				"&h04=" + comboIn4House.SelectedItem + "&u04=" + comboIn4Unit.SelectedItem;
 			sUrl = "HTTP://" + g_sWebIOIPaddr + "/" + sUrl;
-			Log ("cmdSendRFLabels:", "URL=" + sUrl, 3);
+			Log ("cmdSendRFLabels:", "URL=" + sUrl, CLogger.LOGLEVEL3);
 			if (oTool.HTTPRequest(sUrl)) {
 				sResult=oTool.sResponse;
 				MessageBox.Show("Exp Labels Sent");
@@ -695,7 +695,7 @@ namespace SolsaBex
 				sResult=oTool.sError;
 				MessageBox.Show("Failed to send Exp Labels: " + sResult);
 			}
-			Log("cmdSendExpLabels:", "HTTP RSP=" + sResult, 3);
+			Log("cmdSendExpLabels:", "HTTP RSP=" + sResult, CLogger.LOGLEVEL3);
 		}
 
 		private void comboBoxSensors_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -772,9 +772,9 @@ namespace SolsaBex
 				sw.WriteLine ("AESP," + g_iEMailPort);
 				sw.WriteLine ("</accountconf>");
 				sw.Close ();
-				Log ("SaveAccountConf:", m_sAccountConfFilename, 2);
+				Log ("SaveAccountConf:", m_sAccountConfFilename, CLogger.LOGLEVEL2);
 			} catch (Exception ex) {
-				Log ("SaveAccountConf:", "filename=" + m_sAccountConfFilename + " error: " + ex.Message, 1);
+				Log ("SaveAccountConf:", "filename=" + m_sAccountConfFilename + " error: " + ex.Message, CLogger.LOGLEVEL1);
 			}
 			return true;
 		}

@@ -25,7 +25,7 @@ namespace SolsaBex
 				'='
 			};
 			int nLoops = 0;
-			Log("LoadAppConfig:", "start", 2);
+			Log("LoadAppConfig:", "start", CLogger.LOGLEVEL2);
 			try {
 				StreamReader appConfigFile = File.OpenText(m_sAppConfigFilename);
 				// the using closes the file also when a line fails to parse
@@ -37,32 +37,32 @@ namespace SolsaBex
 							if (sa[0].Equals("wip")) {
 								g_sWebIOIPaddr = sa[1];
 								txtIP.Text = g_sWebIOIPaddr;
-								Log("  wip=", g_sWebIOIPaddr, 7);
+								Log("  wip=", g_sWebIOIPaddr, CLogger.LOGLEVEL7);
 							} else if (sa[0].Equals("wipverified")) {
 								g_bWebIOIPVerified = sa[1].Equals("true", StringComparison.CurrentCultureIgnoreCase);
-								Log("  wipverified=", g_bWebIOIPVerified.ToString(), 3);
+								Log("  wipverified=", g_bWebIOIPVerified.ToString(), CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("tracelog")) {
 								// int.Parse throws on a non-numeric value, and only
 								// FileNotFoundException is caught, so one bad number stops the
 								// whole load.
 								g_iTraceLog = int.Parse(sa[1]);
 								CApp.iTraceLog = g_iTraceLog;
-								Log("  TraceLog=", g_iTraceLog.ToString(), 3);
+								Log("  TraceLog=", g_iTraceLog.ToString(), CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("wconnecttype")) {
 								g_iConnectType = int.Parse(sa[1]);
-								Log("  wconnecttype=", g_iConnectType.ToString(), 3);
+								Log("  wconnecttype=", g_iConnectType.ToString(), CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("udpserverport")) {
 								m_iUDPServerPort = int.Parse(sa[1]);
-								Log("  udpserverport=", m_iUDPServerPort.ToString(), 3);
+								Log("  udpserverport=", m_iUDPServerPort.ToString(), CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("udpip")) {
 								txtUDPIP.Text = sa[1];
-								Log("  udpip=", txtUDPIP.Text, 3);
+								Log("  udpip=", txtUDPIP.Text, CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("udpport")) {
 								txtUDPPort.Text = sa[1];
-								Log("  udpport=", txtUDPPort.Text, 3);
+								Log("  udpport=", txtUDPPort.Text, CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("udpmac")) {
 								txtUDPMAC.Text = sa[1];
-								Log("  udpmac=", txtUDPMAC.Text, 3);
+								Log("  udpmac=", txtUDPMAC.Text, CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("relayon")) {
 								if (sa[1].Equals("true", StringComparison.CurrentCultureIgnoreCase)) {
 									m_bRelayOn = true;
@@ -70,20 +70,20 @@ namespace SolsaBex
 									m_bRelayOn = false;
 								}
 								checkBoxRelayOn.Checked = m_bRelayOn;
-								Log("  udprelay=", m_bRelayOn.ToString(), 3);
+								Log("  udprelay=", m_bRelayOn.ToString(), CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("relayurl")) {
 								txtRelayURL.Text = sa[1];
-								Log("  relayurl=", txtRelayURL.Text, 3);
+								Log("  relayurl=", txtRelayURL.Text, CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("relayport")) {
 								txtRelayPort.Text = sa[1];
-								Log("  relayport=", txtRelayPort.Text, 3);
+								Log("  relayport=", txtRelayPort.Text, CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("heartenabled")) {
 								if (sa[1].Equals("true", StringComparison.CurrentCultureIgnoreCase)) {
 									checkBoxHeartbeat.Checked = true;
 								} else {
 									checkBoxHeartbeat.Checked = false;
 								}
-								Log("  HeartEnabled=", checkBoxHeartbeat.Checked.ToString(), 3);
+								Log("  HeartEnabled=", checkBoxHeartbeat.Checked.ToString(), CLogger.LOGLEVEL3);
 							} else if (sa[0].Equals("heartinterval")) {
 								// Unlike the other numeric keys, a bad interval falls back to the
 								// current CApp.iHeartbeatInterval instead of stopping the load.
@@ -94,13 +94,13 @@ namespace SolsaBex
 								}
 								CApp.iHeartbeatInterval = nLoops;
 								txtHeartInterval.Text = nLoops.ToString();
-								Log("  HeartInterval=", CApp.iHeartbeatInterval.ToString(), 3);
+								Log("  HeartInterval=", CApp.iHeartbeatInterval.ToString(), CLogger.LOGLEVEL3);
 							}
 						}
 					}
 				}
 			} catch (FileNotFoundException ex) {
-				Log("LoadAppConfig:", "Error: load config faild for file: " + m_sAppConfigFilename + " ERROR: " + ex.Message, 1);
+				Log("LoadAppConfig:", "Error: load config faild for file: " + m_sAppConfigFilename + " ERROR: " + ex.Message, CLogger.LOGLEVEL1);
 			}
 
 		}
@@ -191,7 +191,7 @@ namespace SolsaBex
 					}
 				}
 			} catch (FileNotFoundException ex) {
-				Log("LoadSensorConf:", "Error: load user config faild for file: " + m_sSensorConfFilename + " ERROR: " + ex.Message, 1);
+				Log("LoadSensorConf:", "Error: load user config faild for file: " + m_sSensorConfFilename + " ERROR: " + ex.Message, CLogger.LOGLEVEL1);
 				return false;
 			}
 
@@ -268,7 +268,7 @@ namespace SolsaBex
 					}
 				}
 			} catch (FileNotFoundException ex) {
-				Log("LoadAccountConf:", "Error: load Account config failed for file: " + m_sAccountConfFilename + " ERROR: " + ex.Message, 1);
+				Log("LoadAccountConf:", "Error: load Account config failed for file: " + m_sAccountConfFilename + " ERROR: " + ex.Message, CLogger.LOGLEVEL1);
 			}
 
 			txtAccountEmailAddr.Text = g_sAccountEmailAddr;
@@ -381,7 +381,7 @@ namespace SolsaBex
 					}
 				}
 			} catch (FileNotFoundException ex) {
-				Log("LoadLabelsConf:", "Error: load user labels failed for file: " + m_sLabelsConfFilename + " ERROR: " + ex.Message, 1);
+				Log("LoadLabelsConf:", "Error: load user labels failed for file: " + m_sLabelsConfFilename + " ERROR: " + ex.Message, CLogger.LOGLEVEL1);
 				return false;
 			}
 
@@ -460,7 +460,7 @@ namespace SolsaBex
 					}
 				}
 			} catch (FileNotFoundException ex) {
-				Log("LoadExpLabelsConf:", "Error: load user labels failed for file: " + m_sExpLabelsConfFilename + " ERROR: " + ex.Message, 1);
+				Log("LoadExpLabelsConf:", "Error: load user labels failed for file: " + m_sExpLabelsConfFilename + " ERROR: " + ex.Message, CLogger.LOGLEVEL1);
 				return false;
 			}
 
@@ -506,9 +506,9 @@ namespace SolsaBex
 				// The loader has no case for this closing line, so it is read and ignored.
 				outFile.WriteLine("</sensorconf>");
 				outFile.Close();
-				Log("SaveSensorConf:", m_sSensorConfFilename, 2);
+				Log("SaveSensorConf:", m_sSensorConfFilename, CLogger.LOGLEVEL2);
 			} catch (Exception ex) {
-				Log("SaveSensorConf:", "filename=" + m_sSensorConfFilename + " error: " + ex.Message, 1);
+				Log("SaveSensorConf:", "filename=" + m_sSensorConfFilename + " error: " + ex.Message, CLogger.LOGLEVEL1);
 				return false;
 			}
 
@@ -524,7 +524,7 @@ namespace SolsaBex
 			int nIdx = 0;
 			string sTrigger = "";
 
-			Log("PopulateSensorTable:", "start", 2);
+			Log("PopulateSensorTable:", "start", CLogger.LOGLEVEL2);
 			listView1.Items.Clear();
 			for (nIdx = 1; nIdx <= 9; nIdx++) {
 				if (nIdx == 9) {

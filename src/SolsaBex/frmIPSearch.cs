@@ -240,11 +240,11 @@ namespace SolsaBex
             HttpObj.CHttp httpObj = new HttpObj.CHttp();
 
             httpObj.getHttpRsp(txtURL.Text);
-            Log("cmdURLconnect:", "RSP=" + httpObj.sResponse, 7);
+            Log("cmdURLconnect:", "RSP=" + httpObj.sResponse, CLogger.LOGLEVEL7);
 
             if (!getWebIOHttpVersion(httpObj.sResponse, ref resp))
             {
-                Log("GoOnline:", "failed to find UserID in http rsp", 7);
+                Log("GoOnline:", "failed to find UserID in http rsp", CLogger.LOGLEVEL7);
                 MessageBox.Show("Failed to find WebIO as URL");
                 return;
             }
@@ -260,13 +260,13 @@ namespace SolsaBex
 
             int ind = 0;
 
-            Log("getWebIOHttpVersion:", "msg=" + sMsg,7);
+            Log("getWebIOHttpVersion:", "msg=" + sMsg,CLogger.LOGLEVEL7);
 
             // The match is case-sensitive, so "<VERSION>" is not found.
             ind = sMsg.IndexOf("<version>", 0);
             if (ind < 0)
             {
-                Log("getWebIOHttpVersion:", "no Version in Http Rsp found", 7);
+                Log("getWebIOHttpVersion:", "no Version in Http Rsp found", CLogger.LOGLEVEL7);
                 return false;
             }
             
@@ -274,7 +274,7 @@ namespace SolsaBex
             // Substring(109, 14). A shorter reply gives what follows the tag.
             sVersion = sMsg.Substring(ind + 9, Math.Min(14, sMsg.Length - ind - 9));
             
-            Log("getWebIOHttpVersion:", "Version=" + sVersion, 7);
+            Log("getWebIOHttpVersion:", "Version=" + sVersion, CLogger.LOGLEVEL7);
 
             return true;
         }
