@@ -71,7 +71,7 @@ namespace SolsaBex
                     // room for the largest datagram, so that none is cut short
                     byte[] bytes1 = new byte[65536];
                     IPEndPoint iep1 = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
-                    EndPoint ep1 = (EndPoint)iep1;
+                    EndPoint ep1 = iep1;
 
                     int iLength = soUdp.ReceiveFrom(bytes1, ref ep1);
                     // only the bytes received are handed on

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
 using System.Security.Cryptography;
-#pragma warning disable 472
 
 namespace SolsaBex
 {
@@ -146,17 +145,17 @@ namespace SolsaBex
 								nSensor += 1;
 								m_oSensors.m_oaSensors[nSensor].iChannel = nSensor;
 							} else if (sa[0].Equals("ID")) {
-								m_oSensors.m_oaSensors[nSensor].sSensorID = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sSensorID = sa[1];
 							} else if (sa[0].Equals("NAME")) {
-								m_oSensors.m_oaSensors[nSensor].sName = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sName = sa[1];
 							} else if (sa[0].Equals("AH")) {
-								m_oSensors.m_oaSensors[nSensor].sAlarmHouse = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sAlarmHouse = sa[1];
 							} else if (sa[0].Equals("AU")) {
-								m_oSensors.m_oaSensors[nSensor].sAlarmUnit = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sAlarmUnit = sa[1];
 							} else if (sa[0].Equals("AC")) {
-								m_oSensors.m_oaSensors[nSensor].sAlarmCommand = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sAlarmCommand = sa[1];
 							} else if (sa[0].Equals("ACN")) {
-								m_oSensors.m_oaSensors[nSensor].sAlarmCommandName = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sAlarmCommandName = sa[1];
 							} else if (sa[0].Equals("AT")) {
 								// The match is case-sensitive and looks for "True" anywhere in the
 								// value; SaveSensorTableToFile writes bool.ToString(), which gives
@@ -167,13 +166,13 @@ namespace SolsaBex
 									m_oSensors.m_oaSensors[nSensor].bAlertTrigger = false;
 								}
 							} else if (sa[0].Equals("NH")) {
-								m_oSensors.m_oaSensors[nSensor].sNormHouse = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sNormHouse = sa[1];
 							} else if (sa[0].Equals("NU")) {
-								m_oSensors.m_oaSensors[nSensor].sNormUnit = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sNormUnit = sa[1];
 							} else if (sa[0].Equals("NC")) {
-								m_oSensors.m_oaSensors[nSensor].sNormCommand = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sNormCommand = sa[1];
 							} else if (sa[0].Equals("NCN")) {
-								m_oSensors.m_oaSensors[nSensor].sNormCommandName = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sNormCommandName = sa[1];
 							} else if (sa[0].Equals("NOTIFYALERT")) {
 								m_oSensors.m_oaSensors[nSensor].iNotifyAlert = int.Parse(sa[1]);
 							} else if (sa[0].Equals("LOCKMODE")) {
@@ -185,7 +184,7 @@ namespace SolsaBex
 							} else if (sa[0].Equals("NOTIFYNORMAL")) {
 								m_oSensors.m_oaSensors[nSensor].iNotifyNormal = int.Parse(sa[1]);
 							} else if (sa[0].Equals("EMAILADDR")) {
-								m_oSensors.m_oaSensors[nSensor].sEmailAddr = Convert.ToString(sa[1]);
+								m_oSensors.m_oaSensors[nSensor].sEmailAddr = sa[1];
 							}
 						}
 					}
@@ -247,9 +246,9 @@ namespace SolsaBex
 						sa = sLine.Split(delimiterChars, 2);
 						if (sa.Length > 0) {
 							if (sa[0].Equals("AEA")) {
-								g_sAccountEmailAddr = Convert.ToString(sa[1]);
+								g_sAccountEmailAddr = sa[1];
 							} else if (sa[0].Equals("AEP")) {
-								scrypt = Convert.ToString(sa[1]);
+								scrypt = sa[1];
 								// A password stored with a leading "@@@@" is passed to tdecrypt;
 								// any other value is taken as plain text.
 								nS = scrypt.IndexOf("@@@@");
@@ -260,7 +259,7 @@ namespace SolsaBex
 								}
 
 							} else if (sa[0].Equals("AES")) {
-								g_sEMailServer = Convert.ToString(sa[1]);
+								g_sEMailServer = sa[1];
 							} else if (sa[0].Equals("AESP")) {
 								g_iEMailPort = int.Parse(sa[1]);
 							}
@@ -315,40 +314,40 @@ namespace SolsaBex
 									sa = sLine.Split(sep, 20);
 									if (sa.Length > 0) {
 										if (sa[0].Equals("1")) {
-											txtLbX1.Text = Convert.ToString(sa[1]);
+											txtLbX1.Text = sa[1];
 											// SelectedItem only selects a value already in the
 											// list, so PopulateLabelComboBoxes has to run before
 											// this to fill the house and unit lists.
-											comboLbH1.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU1.SelectedItem = Convert.ToString(sa[3]);
+											comboLbH1.SelectedItem = sa[2];
+											comboLbU1.SelectedItem = sa[3];
 										} else if (sa[0].Equals("2")) {
-											txtLbX2.Text = Convert.ToString(sa[1]);
-											comboLbH2.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU2.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX2.Text = sa[1];
+											comboLbH2.SelectedItem = sa[2];
+											comboLbU2.SelectedItem = sa[3];
 										} else if (sa[0].Equals("3")) {
-											txtLbX3.Text = Convert.ToString(sa[1]);
-											comboLbH3.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU3.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX3.Text = sa[1];
+											comboLbH3.SelectedItem = sa[2];
+											comboLbU3.SelectedItem = sa[3];
 										} else if (sa[0].Equals("4")) {
-											txtLbX4.Text = Convert.ToString(sa[1]);
-											comboLbH4.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU4.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX4.Text = sa[1];
+											comboLbH4.SelectedItem = sa[2];
+											comboLbU4.SelectedItem = sa[3];
 										} else if (sa[0].Equals("5")) {
-											txtLbX5.Text = Convert.ToString(sa[1]);
-											comboLbH5.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU5.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX5.Text = sa[1];
+											comboLbH5.SelectedItem = sa[2];
+											comboLbU5.SelectedItem = sa[3];
 										} else if (sa[0].Equals("6")) {
-											txtLbX6.Text = Convert.ToString(sa[1]);
-											comboLbH6.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU6.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX6.Text = sa[1];
+											comboLbH6.SelectedItem = sa[2];
+											comboLbU6.SelectedItem = sa[3];
 										} else if (sa[0].Equals("7")) {
-											txtLbX7.Text = Convert.ToString(sa[1]);
-											comboLbH7.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU7.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX7.Text = sa[1];
+											comboLbH7.SelectedItem = sa[2];
+											comboLbU7.SelectedItem = sa[3];
 										} else if (sa[0].Equals("8")) {
-											txtLbX8.Text = Convert.ToString(sa[1]);
-											comboLbH8.SelectedItem = Convert.ToString(sa[2]);
-											comboLbU8.SelectedItem = Convert.ToString(sa[3]);
+											txtLbX8.Text = sa[1];
+											comboLbH8.SelectedItem = sa[2];
+											comboLbU8.SelectedItem = sa[3];
 										}
 									}
 								}
@@ -358,21 +357,21 @@ namespace SolsaBex
 									sa = sLine.Split(sep, 20);
 									if (sa.Length > 0) {
 										if (sa[0].Equals("1")) {
-											txtLbCh1.Text = Convert.ToString(sa[1]);
+											txtLbCh1.Text = sa[1];
 										} else if (sa[0].Equals("2")) {
-											txtLbCh2.Text = Convert.ToString(sa[1]);
+											txtLbCh2.Text = sa[1];
 										} else if (sa[0].Equals("3")) {
-											txtLbCh3.Text = Convert.ToString(sa[1]);
+											txtLbCh3.Text = sa[1];
 										} else if (sa[0].Equals("4")) {
-											txtLbCh4.Text = Convert.ToString(sa[1]);
+											txtLbCh4.Text = sa[1];
 										} else if (sa[0].Equals("5")) {
-											txtLbCh5.Text = Convert.ToString(sa[1]);
+											txtLbCh5.Text = sa[1];
 										} else if (sa[0].Equals("6")) {
-											txtLbCh6.Text = Convert.ToString(sa[1]);
+											txtLbCh6.Text = sa[1];
 										} else if (sa[0].Equals("7")) {
-											txtLbCh7.Text = Convert.ToString(sa[1]);
+											txtLbCh7.Text = sa[1];
 										} else if (sa[0].Equals("8")) {
-											txtLbCh8.Text = Convert.ToString(sa[1]);
+											txtLbCh8.Text = sa[1];
 										}
 									}
 								}
@@ -421,23 +420,23 @@ namespace SolsaBex
 									sa = sLine.Split(sep, 20);
 									if (sa.Length > 0) {
 										if (sa[0].Equals("1")) {
-											txtExpIn1Label.Text = Convert.ToString(sa[1]);
+											txtExpIn1Label.Text = sa[1];
 											// Relies on PopulateExpInputComboBoxes having filled
 											// the lists, including the " " and "R" house entries.
-											comboIn1House.SelectedItem = Convert.ToString(sa[2]);
-											comboIn1Unit.SelectedItem = Convert.ToString(sa[3]);
+											comboIn1House.SelectedItem = sa[2];
+											comboIn1Unit.SelectedItem = sa[3];
 										} else if (sa[0].Equals("2")) {
-											txtExpIn2Label.Text = Convert.ToString(sa[1]);
-											comboIn2House.SelectedItem = Convert.ToString(sa[2]);
-											comboIn2Unit.SelectedItem = Convert.ToString(sa[3]);
+											txtExpIn2Label.Text = sa[1];
+											comboIn2House.SelectedItem = sa[2];
+											comboIn2Unit.SelectedItem = sa[3];
 										} else if (sa[0].Equals("3")) {
-											txtExpIn3Label.Text = Convert.ToString(sa[1]);
-											comboIn3House.SelectedItem = Convert.ToString(sa[2]);
-											comboIn3Unit.SelectedItem = Convert.ToString(sa[3]);
+											txtExpIn3Label.Text = sa[1];
+											comboIn3House.SelectedItem = sa[2];
+											comboIn3Unit.SelectedItem = sa[3];
 										} else if (sa[0].Equals("4")) {
-											txtExpIn4Label.Text = Convert.ToString(sa[1]);
-											comboIn4House.SelectedItem = Convert.ToString(sa[2]);
-											comboIn4Unit.SelectedItem = Convert.ToString(sa[3]);
+											txtExpIn4Label.Text = sa[1];
+											comboIn4House.SelectedItem = sa[2];
+											comboIn4Unit.SelectedItem = sa[3];
 										}
 									}
 								}
@@ -445,13 +444,13 @@ namespace SolsaBex
 									sa = sLine.Split(sep, 20);
 									if (sa.Length > 0) {
 										if (sa[0].Equals("1")) {
-											txtExpR1Label.Text = Convert.ToString(sa[1]);
+											txtExpR1Label.Text = sa[1];
 										} else if (sa[0].Equals("2")) {
-											txtExpR2Label.Text = Convert.ToString(sa[1]);
+											txtExpR2Label.Text = sa[1];
 										} else if (sa[0].Equals("3")) {
-											txtExpR3Label.Text = Convert.ToString(sa[1]);
+											txtExpR3Label.Text = sa[1];
 										} else if (sa[0].Equals("4")) {
-											txtExpR4Label.Text = Convert.ToString(sa[1]);
+											txtExpR4Label.Text = sa[1];
 										}
 									}
 								}

@@ -857,7 +857,7 @@ namespace SolsaBex
             {
                 Microsoft.Win32.RegistryKey key;
                 key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                key.SetValue("KEWebIOv4", Application.ExecutablePath.ToString());
+                key.SetValue("KEWebIOv4", Application.ExecutablePath);
                 key.Close();
             }
             catch
@@ -870,7 +870,7 @@ namespace SolsaBex
                 // Unlike the first attempt, this fallback has no catch of its own, so an error
                 // here leaves this handler.
                 key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                key.SetValue("KEWebIOv4", Application.ExecutablePath.ToString());
+                key.SetValue("KEWebIOv4", Application.ExecutablePath);
                 key.Close();
             }
             StartupState();

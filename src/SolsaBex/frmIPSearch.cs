@@ -170,7 +170,7 @@ namespace SolsaBex
                 Console.WriteLine(string.Empty.PadLeft(m_ni.Description.Length, '='));
                 Console.WriteLine("  Interface type .......................... : {0}", m_ni.NetworkInterfaceType);
                 Console.WriteLine("  Physical Address ........................ : {0}", m_ni.GetPhysicalAddress().ToString());
-                Console.WriteLine("  Adaptor ID .............................. : {0}", m_ni.Id.ToString());
+                Console.WriteLine("  Adaptor ID .............................. : {0}", m_ni.Id);
                
                 m_sIPver = "";
                 if (m_ni.Supports(NetworkInterfaceComponent.IPv4))
