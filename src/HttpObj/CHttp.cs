@@ -26,7 +26,6 @@ namespace HttpObj
             DateTime oTime;
             String sDate;
 
-            oTime = new DateTime();
             oTime = DateTime.Now;
             sDate = oTime.ToShortDateString() + " " + oTime.ToLongTimeString() + " ";
             String sTab = "\t";

@@ -65,7 +65,6 @@ namespace SolsaBex
         {
             // record local log time
             DateTime dtNOW;  //10/26/2011 1:10:13 AM
-            dtNOW = new DateTime();
             dtNOW = DateTime.Now;
             // Both date and time strings follow the current culture, so the timestamp format
             // differs between machines.

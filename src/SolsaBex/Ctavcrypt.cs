@@ -16,10 +16,8 @@ namespace SolsaBex
             char cMsgChar = ' ';
             int iMsgAsc = 0;
             int iLastCSum = 0;
-            int iMod24 = 0;
             int iMsgSize = 0;
             int iKeySize = 0;
-            int iCSum = 0;
             Random oRnd = new Random();
             iR1 = oRnd.Next(0, 58) + 65;
             iR2 = oRnd.Next(0, 58) + 65;
@@ -42,7 +40,6 @@ namespace SolsaBex
                 }
                 sEMsg += (char)iMsgAsc;
                 iLastCSum = iMsgAsc % 24;
-                iCSum = (iCSum + iMsgAsc) % 1024;
                 
             }
             sEMsg = "@@@@880001" + (char)iR1 + (char)iR2 + sEMsg;

@@ -157,7 +157,6 @@ namespace SolsaBex
 		public bool LoadSensorLog()
 		{
 			string sLine = string.Empty;
-			string sFilename = string.Empty;
 
 			// read lines and split
 

@@ -17,7 +17,6 @@ namespace SolsaBex
 		private void LoadAppConfig()
 		{
 			string sLine = string.Empty;
-			string sAddress = string.Empty;
 			string[] sa;
 			char[] delimiterChars = {
 				',',
@@ -113,7 +112,6 @@ namespace SolsaBex
 		public bool LoadSensorConf()
 		{
 			string sLine = string.Empty;
-			string sAddress = string.Empty;
 			string[] sa;
 			char[] delimiterChars = {
 				',',
@@ -220,7 +218,6 @@ namespace SolsaBex
 		private void LoadAccountConf()
 		{
 			string sLine = string.Empty;
-			string sAddress = string.Empty;
 			string[] sa;
 			char[] delimiterChars = {
 				',',
@@ -287,7 +284,6 @@ namespace SolsaBex
 		private bool LoadLabelsConf()
 		{
 			string sLine = string.Empty;
-			string sAddress = string.Empty;
 			string[] sa;
 			char[] sep = {
 				';'
@@ -395,7 +391,6 @@ namespace SolsaBex
 		private bool LoadExpLabelsConf()
 		{
 			string sLine = string.Empty;
-			string sAddress = string.Empty;
 			string[] sa;
 			char[] sep = {
 				';'

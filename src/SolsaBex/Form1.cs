@@ -362,8 +362,7 @@ namespace SolsaBex
             // Start lines are logged at LOGLEVEL2, so they appear whenever g_iTraceLog is 2 or
             // more.
             Log("", "================ " + m_sAppName + " Start ================", CLogger.LOGLEVEL2);
-            DateTime theTime = new DateTime();
-            theTime = DateTime.Now;
+            DateTime theTime = DateTime.Now;
             Log("", "Date: \t" + theTime.ToShortDateString() + " " + theTime.ToLongTimeString(), CLogger.LOGLEVEL2);
             Log("", "App Version: \t" + m_sAppVersion, CLogger.LOGLEVEL2);
 
@@ -475,11 +474,9 @@ namespace SolsaBex
                 m_oSensors.m_oEvent.sDateTimeSensor,
                 m_oSensors.m_oEvent.sDateTimeSort
             }, 1)};
-            ListViewItem[] all = alltags;
-            listViewSensorEvents.Items.AddRange(all);
+            listViewSensorEvents.Items.AddRange(alltags);
 
             // log to sensor event file
-            s = "";
             // The file line uses the same field order as the list row, separated by commas with no
             // quoting, so a comma inside a field shifts the later columns.
             s = m_oSensors.m_oEvent.sDateTimeReceive + "," +
@@ -496,8 +493,7 @@ namespace SolsaBex
 
         private void DisplayEvent(string sType, string sDevice, string sMsg)
         {
-            DateTime theTime = new DateTime();
-            theTime = DateTime.Now;
+            DateTime theTime = DateTime.Now;
             string sDate = theTime.ToShortDateString() + " " + theTime.ToLongTimeString();
 
             if (sType.Equals("Sensor"))
