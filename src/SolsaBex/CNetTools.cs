@@ -45,8 +45,8 @@ namespace SolsaBex
             // With a TTL of 3, the packet is dropped after three hops.
             options.Ttl = 3;
 
-            string dt = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa"; // 32 bytes of data
-            byte[] buffer = Encoding.ASCII.GetBytes(dt);
+            string sData = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa"; // 32 bytes of data
+            byte[] buffer = Encoding.ASCII.GetBytes(sData);
             int timeout = 14; // num of ms to timeout at
             // Send can throw PingException. It is not caught here, so it reaches the scan loop in
             // the caller.

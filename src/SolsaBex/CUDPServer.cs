@@ -15,7 +15,7 @@ namespace SolsaBex
 
         private int m_iPort = 4040;
         private Form1.CallBack cbUDPRecv;
-        private CLogger s_oLog = new CLogger();
+        private CLogger m_oLog = new CLogger();
 
         public CUDPServer(Form1.CallBack oCallback)
         {
@@ -69,19 +69,19 @@ namespace SolsaBex
                 while (true)
                 {
                     // room for the largest datagram, so that none is cut short
-                    byte[] bytes1 = new byte[65536];
-                    IPEndPoint iep1 = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
-                    EndPoint ep1 = iep1;
+                    byte[] baBuffer = new byte[65536];
+                    IPEndPoint iepRemote = new IPEndPoint(hostEntry.AddressList[0], m_iPort);
+                    EndPoint epRemote = iepRemote;
 
-                    int iLength = soUdp.ReceiveFrom(bytes1, ref ep1);
+                    int iLength = soUdp.ReceiveFrom(baBuffer, ref epRemote);
                     // only the bytes received are handed on
-                    Array.Resize(ref bytes1, iLength);
-                    Console.WriteLine("Remote IP: " + ep1);
+                    Array.Resize(ref baBuffer, iLength);
+                    Console.WriteLine("Remote IP: " + epRemote);
 
-                    string s1 = Encoding.ASCII.GetString(bytes1);
+                    string sMsg = Encoding.ASCII.GetString(baBuffer);
                     Console.WriteLine("CUDPServer: Connected");
-                    Console.WriteLine(s1);
-                    UDPReceive(ep1 + " ", bytes1);
+                    Console.WriteLine(sMsg);
+                    UDPReceive(epRemote + " ", baBuffer);
                 }
             }
             catch (SocketException e)
@@ -102,7 +102,7 @@ namespace SolsaBex
             String sTab = "\t";
 
             if (iTrace <= CApp.iTraceLog)
-                s_oLog.Log(sFrom + sTab + sMsg);
+                m_oLog.Log(sFrom + sTab + sMsg);
         }
 
         

@@ -422,13 +422,13 @@ namespace SolsaBex
 		{
 			// 4041 appears only in the firewall hint. The listener is started on m_iUDPServerPort
 			// alone.
-			int iPort2 = 4041;
+			int iDefaultPort = 4041;
 			string sUDPPorts = "";
 
-			if (iPort2 == m_iUDPServerPort) {
+			if (iDefaultPort == m_iUDPServerPort) {
 				sUDPPorts = m_iUDPServerPort.ToString();
 			} else {
-				sUDPPorts = m_iUDPServerPort + " or " + iPort2.ToString();
+				sUDPPorts = m_iUDPServerPort + " or " + iDefaultPort.ToString();
 			}
 
 			// The button caption doubles as the start/stop state, so changing this text or the one

@@ -22,7 +22,7 @@ namespace SolsaBex
 				',',
 				'='
 			};
-			int nLoops = 0;
+			int nInterval = 0;
 			Log("LoadAppConfig:", "start", CLogger.LOGLEVEL2);
 			try {
 				StreamReader appConfigFile = File.OpenText(m_sAppConfigFilename);
@@ -86,12 +86,12 @@ namespace SolsaBex
 								// Unlike the other numeric keys, a bad interval falls back to the
 								// current CApp.iHeartbeatInterval instead of stopping the load.
 								try {
-									nLoops = int.Parse(sa[1]);
+									nInterval = int.Parse(sa[1]);
 								} catch {
-									nLoops = CApp.iHeartbeatInterval;
+									nInterval = CApp.iHeartbeatInterval;
 								}
-								CApp.iHeartbeatInterval = nLoops;
-								txtHeartInterval.Text = nLoops.ToString();
+								CApp.iHeartbeatInterval = nInterval;
+								txtHeartInterval.Text = nInterval.ToString();
 								Log("  HeartInterval=", CApp.iHeartbeatInterval.ToString(), CLogger.LOGLEVEL3);
 							}
 						}
@@ -117,7 +117,7 @@ namespace SolsaBex
 				',',
 				'='
 			};
-			bool nFoundConfig = false;
+			bool bFoundConfig = false;
 			int nS = 0;
 			// Starts at 0, so fields that come before the first "CH" line go into slot 0, and the
 			// first sensor lands in slot 1, matching the 1-based loops elsewhere.
@@ -127,10 +127,10 @@ namespace SolsaBex
 				// the using closes the file also when a line fails to parse
 				using (SensorConfigFile)
 				while ((sLine = SensorConfigFile.ReadLine()) != null) {
-					if (nFoundConfig == false) {
+					if (bFoundConfig == false) {
 						nS = sLine.IndexOf("<sensorconf>", 0);
 						if (nS >= 0) {
-							nFoundConfig = true;
+							bFoundConfig = true;
 						}
 					} else if (sLine.Length >= 1 && !sLine.Substring(0, 1).Equals("#")) {
 						sa = sLine.Split(delimiterChars, 20);
@@ -223,9 +223,9 @@ namespace SolsaBex
 				',',
 				'='
 			};
-			bool nFoundConfig = false;
+			bool bFoundConfig = false;
 			int nS = 0;
-			string scrypt = "";
+			string sPwd = "";
 			Ctavcrypt tavcrypt = new Ctavcrypt();
 
 			try {
@@ -233,10 +233,10 @@ namespace SolsaBex
 				// the using closes the file also when a line fails to parse
 				using (AccountConfigFile)
 				while ((sLine = AccountConfigFile.ReadLine()) != null) {
-					if (nFoundConfig == false) {
+					if (bFoundConfig == false) {
 						nS = sLine.IndexOf("<accountconf>", 0);
 						if (nS >= 0) {
-							nFoundConfig = true;
+							bFoundConfig = true;
 						}
 					} else if (sLine.Length >= 1 && !sLine.Substring(0, 1).Equals("#")) {
 						// only the first , or = ends the key: an encoded password can hold both
@@ -245,14 +245,14 @@ namespace SolsaBex
 							if (sa[0].Equals("AEA")) {
 								g_sAccountEmailAddr = sa[1];
 							} else if (sa[0].Equals("AEP")) {
-								scrypt = sa[1];
+								sPwd = sa[1];
 								// A password stored with a leading "@@@@" is passed to tdecrypt;
 								// any other value is taken as plain text.
-								nS = scrypt.IndexOf("@@@@");
+								nS = sPwd.IndexOf("@@@@");
 								if (nS == 0) {
-									g_sAccountEmailPwd = tavcrypt.tdecrypt(scrypt);
+									g_sAccountEmailPwd = tavcrypt.tdecrypt(sPwd);
 								} else {
-									g_sAccountEmailPwd = scrypt;
+									g_sAccountEmailPwd = sPwd;
 								}
 
 							} else if (sa[0].Equals("AES")) {
@@ -631,22 +631,22 @@ namespace SolsaBex
 			// then selects a default of house A, with unit n for row n.
 			int nI = 0;
 			comboLbH1.Items.Clear();
-			System.Collections.ArrayList unsortedSensors = new System.Collections.ArrayList();
+			System.Collections.ArrayList unsortedCodes = new System.Collections.ArrayList();
 			//populate house code A-P
 			for (nI = 0; nI <= 15; nI++) {
 				// 65 is 'A', so nI 0 to 15 gives "A" to "P".
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH1.Items.Add(str);
 			}
 			// add unit 1-16
 			comboLbU1.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU1.Items.Add(str);
 			}
 
@@ -655,133 +655,133 @@ namespace SolsaBex
 
 			// now for the other 7
 			comboLbH2.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH2.Items.Add(str);
 			}
 			comboLbU2.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU2.Items.Add(str);
 			}
 			comboLbH2.SelectedItem = "A";
 			comboLbU2.SelectedItem = "2";
 
 			comboLbH3.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH3.Items.Add(str);
 			}
 			comboLbU3.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU3.Items.Add(str);
 			}
 			comboLbH3.SelectedItem = "A";
 			comboLbU3.SelectedItem = "3";
 
 			comboLbH4.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH4.Items.Add(str);
 			}
 			comboLbU4.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU4.Items.Add(str);
 			}
 			comboLbH4.SelectedItem = "A";
 			comboLbU4.SelectedItem = "4";
 
 			comboLbH5.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH5.Items.Add(str);
 			}
 			comboLbU5.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU5.Items.Add(str);
 			}
 			comboLbH5.SelectedItem = "A";
 			comboLbU5.SelectedItem = "5";
 
 			comboLbH6.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH6.Items.Add(str);
 			}
 			comboLbU6.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU6.Items.Add(str);
 			}
 			comboLbH6.SelectedItem = "A";
 			comboLbU6.SelectedItem = "6";
 
 			comboLbH7.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH7.Items.Add(str);
 			}
 			comboLbU7.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU7.Items.Add(str);
 			}
 			comboLbH7.SelectedItem = "A";
 			comboLbU7.SelectedItem = "7";
 
 			comboLbH8.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbH8.Items.Add(str);
 			}
 			comboLbU8.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 1; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboLbU8.Items.Add(str);
 			}
 			comboLbH8.SelectedItem = "A";
@@ -797,28 +797,28 @@ namespace SolsaBex
 			// extra entries are added.
 			int nI = 0;
 			comboIn1House.Items.Clear();
-			System.Collections.ArrayList unsortedSensors = new System.Collections.ArrayList();
+			System.Collections.ArrayList unsortedCodes = new System.Collections.ArrayList();
 			//populate house code A-P
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
 			// 32 is a space; it is the default house selected below.
-			unsortedSensors.Add(char.ConvertFromUtf32(32));
+			unsortedCodes.Add(char.ConvertFromUtf32(32));
 			//space
-			unsortedSensors.Add(char.ConvertFromUtf32(82));
+			unsortedCodes.Add(char.ConvertFromUtf32(82));
 			//R
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn1House.Items.Add(str);
 			}
 			// add unit 0-16
 			comboIn1Unit.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			// Unit starts at 0 here, not at 1 as in the x10 label lists, so "0" can be the
 			// default.
 			for (nI = 0; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn1Unit.Items.Add(str);
 			}
 
@@ -827,69 +827,69 @@ namespace SolsaBex
 
 			// now for the other 3
 			comboIn2House.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			unsortedSensors.Add(char.ConvertFromUtf32(32));
+			unsortedCodes.Add(char.ConvertFromUtf32(32));
 			//space
-			unsortedSensors.Add(char.ConvertFromUtf32(82));
+			unsortedCodes.Add(char.ConvertFromUtf32(82));
 			//R
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn2House.Items.Add(str);
 			}
 			comboIn2Unit.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn2Unit.Items.Add(str);
 			}
 			comboIn2House.SelectedItem = " ";
 			comboIn2Unit.SelectedItem = "0";
 
 			comboIn3House.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			unsortedSensors.Add(char.ConvertFromUtf32(32));
+			unsortedCodes.Add(char.ConvertFromUtf32(32));
 			//space
-			unsortedSensors.Add(char.ConvertFromUtf32(82));
+			unsortedCodes.Add(char.ConvertFromUtf32(82));
 			//R
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn3House.Items.Add(str);
 			}
 			comboIn3Unit.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn3Unit.Items.Add(str);
 			}
 			comboIn3House.SelectedItem = " ";
 			comboIn3Unit.SelectedItem = "0";
 
 			comboIn4House.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 15; nI++) {
-				unsortedSensors.Add(char.ConvertFromUtf32(65 + nI));
+				unsortedCodes.Add(char.ConvertFromUtf32(65 + nI));
 			}
-			unsortedSensors.Add(char.ConvertFromUtf32(32));
+			unsortedCodes.Add(char.ConvertFromUtf32(32));
 			//space
-			unsortedSensors.Add(char.ConvertFromUtf32(82));
+			unsortedCodes.Add(char.ConvertFromUtf32(82));
 			//R
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn4House.Items.Add(str);
 			}
 			comboIn4Unit.Items.Clear();
-			unsortedSensors = new System.Collections.ArrayList();
+			unsortedCodes = new System.Collections.ArrayList();
 			for (nI = 0; nI <= 16; nI++) {
-				unsortedSensors.Add(nI.ToString());
+				unsortedCodes.Add(nI.ToString());
 			}
-			foreach (string str in unsortedSensors) {
+			foreach (string str in unsortedCodes) {
 				comboIn4Unit.Items.Add(str);
 			}
 			comboIn4House.SelectedItem = " ";

@@ -20,7 +20,7 @@ namespace SolsaBex {
 	        int iCommandValue = 0;
             string sCommandName = "";
             cmdSensors.Enabled = false;
-			TcpClient oTcpClient01 = new TcpClient();
+			TcpClient oTcpClient = new TcpClient();
 			try
 			{
 				String sGet = "GET /auto.html HTTP/1.1\r\n";
@@ -29,9 +29,9 @@ namespace SolsaBex {
 				// which ends the reading below.
 				String sHost = "Host: " + txtIP.Text + "\r\nConnection: close\r\n\r\n";
                 Console.WriteLine("Connecting.....");
-				oTcpClient01.Connect(txtIP.Text, 80);
+				oTcpClient.Connect(txtIP.Text, 80);
                 Console.WriteLine("Connected");
-				Stream oStream = oTcpClient01.GetStream();
+				Stream oStream = oTcpClient.GetStream();
 				ASCIIEncoding oAsciiEncoding = new ASCIIEncoding();
 				sGet = sGet + sHost;
                 Console.WriteLine(sGet);
@@ -47,12 +47,12 @@ namespace SolsaBex {
 					Console.Write(Convert.ToChar(oRead[i]));
 				}
 
-				oTcpClient01.Close();
+				oTcpClient.Close();
 
 				// Only the iBytes read are decoded.
 				String sParse = System.Text.Encoding.UTF8.GetString(oRead, 0, iBytes);
-				bool bparse = ParseHTMLforSensors(sParse);
-                if(!bparse)
+				bool bParsed = ParseHTMLforSensors(sParse);
+                if(!bParsed)
                 {
                     Log("cmdSensors:", "failed to find Sensors from WebIO", CLogger.LOGLEVEL2);
                     MessageBox.Show("Failed to find WebIO Sensors");                   
@@ -69,7 +69,7 @@ namespace SolsaBex {
 			{
                 Console.WriteLine("Error..... " + oException.StackTrace);
                 Log("cmdSensors:", "Error capture sensors via html: " + oException.StackTrace, CLogger.LOGLEVEL1);		
-                oTcpClient01.Close();
+                oTcpClient.Close();
                 MessageBox.Show("Failed to read the Sensors: " + oException.Message);
 			}
         
@@ -132,10 +132,10 @@ namespace SolsaBex {
 			{
 				// The 8 skipped characters are the 7 of ">&nbsp;" plus one more. The name window
 				// is 14 characters and every other field uses 6, so a value plus its closing "</"
-				// must fit in that window. If "</" is not in it, ient is -1 and Substring throws.
+				// must fit in that window. If "</" is not in it, iEnd is -1 and Substring throws.
 				sTemp = shtml.Substring(iIndex + 8, 14);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sName = sValue;
 				Console.WriteLine("Sensor1 name=" + sValue);
 			}
@@ -144,8 +144,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sAlarmHouse = sValue;
 				Console.WriteLine("Sensor1 AH=" + sValue);
 			}
@@ -153,8 +153,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sAlarmUnit = sValue;
 				Console.WriteLine("Sensor1 AU=" + sValue);
 			}
@@ -162,8 +162,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sAlarmCommand = sValue;
 				Console.WriteLine("Sensor1 AC=" + sValue);
 			}
@@ -171,8 +171,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
                 // Only the value 1 sets the alert trigger; any other number clears it. Text that
                 // is not a number makes int.Parse throw.
                 if(int.Parse(sValue)==1)
@@ -189,8 +189,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sNormHouse = sValue;
 				Console.WriteLine("Sensor1 NC=" + sValue);
 			}
@@ -198,8 +198,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sNormUnit = sValue;
 				Console.WriteLine("Sensor1 NU=" + sValue);
 			}
@@ -207,8 +207,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[1].sNormCommand = sValue;
 				Console.WriteLine("Sensor1 NC=" + sValue);
 			}
@@ -224,8 +224,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 14);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sName = sValue;
 				Console.WriteLine("Sensor2 Name=" + sValue);
 			}
@@ -234,8 +234,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sAlarmHouse = sValue;
 				Console.WriteLine("AH=" + sValue);
 			}
@@ -243,8 +243,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sAlarmUnit = sValue;
 				Console.WriteLine("AU=" + sValue);
 			}
@@ -252,8 +252,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sAlarmCommand = sValue;
 				Console.WriteLine("AC=" + sValue);
 			}
@@ -261,8 +261,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
                 if(int.Parse(sValue)==1)
                 {
                     m_oSensors.m_oaSensors[2].bAlertTrigger = true;
@@ -277,8 +277,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sNormHouse = sValue;
 				Console.WriteLine("NH=" + sValue);
 			}
@@ -286,8 +286,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sNormUnit = sValue;
 				Console.WriteLine("NU=" + sValue);
 			}
@@ -295,8 +295,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[2].sNormCommand = sValue;
 				Console.WriteLine("NC=" + sValue);
 			}
@@ -308,8 +308,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 14);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sName = sValue;
 				Console.WriteLine("Sensor3 name=" + sValue);
 			}
@@ -317,8 +317,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sAlarmHouse = sValue;
 				Console.WriteLine("AH=" + sValue);
 			}
@@ -326,8 +326,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sAlarmUnit = sValue;
 				Console.WriteLine("AU=" + sValue);
 			}
@@ -335,8 +335,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sAlarmCommand = sValue;
 				Console.WriteLine("AC=" + sValue);
 			}
@@ -344,8 +344,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
                 if(int.Parse(sValue)==1)
                 {
                     m_oSensors.m_oaSensors[3].bAlertTrigger = true;
@@ -360,8 +360,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sNormHouse = sValue;
 				Console.WriteLine("NC=" + sValue);
 			}
@@ -369,8 +369,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sNormUnit = sValue;
 				Console.WriteLine("NU=" + sValue);
 			}
@@ -378,8 +378,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[3].sNormCommand = sValue;
 				Console.WriteLine("NC=" + sValue);
 			}
@@ -391,8 +391,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 14);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sName = sValue;
 				Console.WriteLine("Sensor4 Name=" + sValue);
 			}
@@ -401,8 +401,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sAlarmHouse = sValue;
 				Console.WriteLine("AH=" + sValue);
 			}
@@ -410,8 +410,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sAlarmUnit = sValue;
 				Console.WriteLine("AU=" + sValue);
 			}
@@ -419,8 +419,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sAlarmCommand = sValue;
 				Console.WriteLine("AC=" + sValue);
 			}
@@ -428,8 +428,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
                 if(int.Parse(sValue)==1)
                 {
                     m_oSensors.m_oaSensors[4].bAlertTrigger = true;
@@ -444,8 +444,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sNormHouse = sValue;
 				Console.WriteLine("NH=" + sValue);
 			}
@@ -453,8 +453,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sNormUnit = sValue;
 				Console.WriteLine("NU=" + sValue);
 			}
@@ -462,8 +462,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[4].sNormCommand = sValue;
 				Console.WriteLine("NC=" + sValue);
 			}
@@ -475,8 +475,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 14);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sName = sValue;
 				Console.WriteLine("S5 name=" + sValue);
 			}
@@ -484,8 +484,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sAlarmHouse = sValue;
 				Console.WriteLine("AH=" + sValue);
 			}
@@ -493,8 +493,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sAlarmUnit = sValue;
 				Console.WriteLine("AU=" + sValue);
 			}
@@ -502,8 +502,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sAlarmCommand = sValue;
 				Console.WriteLine("AC=" + sValue);
 			}
@@ -511,8 +511,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
                 if(int.Parse(sValue)==1)
                 {
                     m_oSensors.m_oaSensors[5].bAlertTrigger = true;
@@ -527,8 +527,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sNormHouse = sValue;
 				Console.WriteLine("NC=" + sValue);
 			}
@@ -536,8 +536,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sNormUnit = sValue;
 				Console.WriteLine("NU=" + sValue);
 			}
@@ -545,8 +545,8 @@ namespace SolsaBex {
 			if(iIndex>0)
 			{
 				sTemp = shtml.Substring(iIndex + 8, 6);
-				int ient = sTemp.IndexOf("</", 0);
-				sValue = sTemp.Substring(0, ient);
+				int iEnd = sTemp.IndexOf("</", 0);
+				sValue = sTemp.Substring(0, iEnd);
 				m_oSensors.m_oaSensors[5].sNormCommand = sValue;
 				Console.WriteLine("NC=" + sValue);
 			}
@@ -561,8 +561,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 14);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sName = sValue;
 					Console.WriteLine("Sensor6 Name=" + sValue);
 				}
@@ -571,8 +571,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sAlarmHouse = sValue;
 					Console.WriteLine("AH=" + sValue);
 				}
@@ -580,8 +580,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sAlarmUnit = sValue;
 					Console.WriteLine("AU=" + sValue);
 				}
@@ -589,8 +589,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sAlarmCommand = sValue;
 					Console.WriteLine("AC=" + sValue);
 				}
@@ -598,8 +598,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
                     if(int.Parse(sValue)==1)
                     {
                         m_oSensors.m_oaSensors[6].bAlertTrigger = true;
@@ -614,8 +614,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sNormHouse = sValue;
 					Console.WriteLine("NH=" + sValue);
 				}
@@ -623,8 +623,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sNormUnit = sValue;
 					Console.WriteLine("NU=" + sValue);
 				}
@@ -632,8 +632,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[6].sNormCommand = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
@@ -645,8 +645,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 14);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sName = sValue;
 					Console.WriteLine("S7 name=" + sValue);
 				}
@@ -654,8 +654,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sAlarmHouse = sValue;
 					Console.WriteLine("AH=" + sValue);
 				}
@@ -663,8 +663,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sAlarmUnit = sValue;
 					Console.WriteLine("AU=" + sValue);
 				}
@@ -672,8 +672,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sAlarmCommand = sValue;
 					Console.WriteLine("AC=" + sValue);
 				}
@@ -681,8 +681,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
                     if(int.Parse(sValue)==1)
                     {
                         m_oSensors.m_oaSensors[7].bAlertTrigger = true;
@@ -697,8 +697,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sNormHouse = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
@@ -706,8 +706,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sNormUnit = sValue;
 					Console.WriteLine("NU=" + sValue);
 				}
@@ -715,8 +715,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[7].sNormCommand = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
@@ -728,8 +728,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 14);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sName = sValue;
 					Console.WriteLine("Sensor8 Name=" + sValue);
 				}
@@ -738,8 +738,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sAlarmHouse = sValue;
 					Console.WriteLine("AH=" + sValue);
 				}
@@ -747,8 +747,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sAlarmUnit = sValue;
 					Console.WriteLine("AU=" + sValue);
 				}
@@ -756,8 +756,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sAlarmCommand = sValue;
 					Console.WriteLine("AC=" + sValue);
 				}
@@ -765,8 +765,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
                     if(int.Parse(sValue)==1)
                     {
                         m_oSensors.m_oaSensors[8].bAlertTrigger = true;
@@ -781,8 +781,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sNormHouse = sValue;
 					Console.WriteLine("NH=" + sValue);
 				}
@@ -790,8 +790,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sNormUnit = sValue;
 					Console.WriteLine("NU=" + sValue);
 				}
@@ -799,8 +799,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[8].sNormCommand = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
@@ -812,8 +812,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 14);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sName = sValue;
                     Console.WriteLine("S9 name=" + sValue);
 				}
@@ -821,8 +821,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sAlarmHouse = sValue;
 					Console.WriteLine("AH=" + sValue);
 				}
@@ -830,8 +830,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sAlarmUnit = sValue;
 					Console.WriteLine("AU=" + sValue);
 				}
@@ -839,8 +839,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sAlarmCommand = sValue;
 					Console.WriteLine("AC=" + sValue);
 				}
@@ -850,16 +850,16 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].bAlertTrigger = false;
 				}
 				iIndex = shtml.IndexOf(">&nbsp;", iIndex+1);
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sNormHouse = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}
@@ -867,8 +867,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sNormUnit = sValue;
 					Console.WriteLine("NU=" + sValue);
 				}
@@ -876,8 +876,8 @@ namespace SolsaBex {
 				if(iIndex>0)
 				{
 					sTemp = shtml.Substring(iIndex + 8, 6);
-					int ient = sTemp.IndexOf("</", 0);
-					sValue = sTemp.Substring(0, ient);
+					int iEnd = sTemp.IndexOf("</", 0);
+					sValue = sTemp.Substring(0, iEnd);
 					m_oSensors.m_oaSensors[9].sNormCommand = sValue;
 					Console.WriteLine("NC=" + sValue);
 				}

@@ -45,7 +45,7 @@ namespace SolsaBex
         /// <summary>
         /// The application trace log, filtered by g_iTraceLog through Log().
         /// </summary>
-        CLogger s_oLog = new CLogger();
+        CLogger m_oLog = new CLogger();
         /// <summary>
         /// The comma-separated sensor event file, written once per event with no level filter.
         /// </summary>
@@ -357,7 +357,7 @@ namespace SolsaBex
                 Console.WriteLine("ERROR: delete and move logfile: "+ex.Message);
             }
             // create new
-            s_oLog.SetLogFilename(Application.StartupPath + "\\" + m_sAppName + ".log");
+            m_oLog.SetLogFilename(Application.StartupPath + "\\" + m_sAppName + ".log");
 
             // Start lines are logged at LOGLEVEL2, so they appear whenever g_iTraceLog is 2 or
             // more.
@@ -441,7 +441,7 @@ namespace SolsaBex
             // written and LOGLEVEL3 is dropped.
             if (iTrace <= g_iTraceLog)
             {
-                s_oLog.Log(sFrom + s + sMsg);
+                m_oLog.Log(sFrom + s + sMsg);
             }
         }
 
@@ -462,7 +462,7 @@ namespace SolsaBex
             string s = "";
 
             // log sensor log window
-            ListViewItem[] alltags = { new ListViewItem(
+            ListViewItem[] rows = { new ListViewItem(
             new string[]{
                 m_oSensors.m_oEvent.sDateTimeReceive,
                 m_oSensors.m_oEvent.iChannel.ToString(),
@@ -474,7 +474,7 @@ namespace SolsaBex
                 m_oSensors.m_oEvent.sDateTimeSensor,
                 m_oSensors.m_oEvent.sDateTimeSort
             }, 1)};
-            listViewSensorEvents.Items.AddRange(alltags);
+            listViewSensorEvents.Items.AddRange(rows);
 
             // log to sensor event file
             // The file line uses the same field order as the list row, separated by commas with no

@@ -62,11 +62,11 @@ namespace SolsaBex
         private void cmdNetFind_Click(object sender, EventArgs e)
         {
             string[] saNet = txtNetworkAddress.Text.Split('.');
-            string ssIP = "";
+            string sIP = "";
             string sMsg = "";
             string sVersion = "";
             string[] sAddrsFoundList = new string[20]; // max of 20 found
-            int iMax_Found = 0;
+            int iFound = 0;
 
             if (saNet.Length < 3)
             {
@@ -88,39 +88,39 @@ namespace SolsaBex
             progressBar1.Value = 1;
             progressBar1.Visible = true;
             txtWebIOIPList.Text = "";
-            iMax_Found = 0;
+            iFound = 0;
 
             // Only hosts .1 to .99 are probed, which keeps i inside the bar's range of 1 to 255.
             for (int i = 1; i < 100; i++)
             {
                 progressBar1.Value = i;
 
-                ssIP = sIPBase_Addr + i.ToString();
-                txtIPSearch.Text = ssIP;
+                sIP = sIPBase_Addr + i.ToString();
+                txtIPSearch.Text = sIP;
                 // The scan runs on the UI thread and blocks between probes, so Refresh is needed
                 // for each address to appear while scanning.
                 txtIPSearch.Refresh();
 
-                Console.WriteLine(ssIP);
+                Console.WriteLine(sIP);
                 // A host that does not answer costs the full ping timeout before the next address
                 // is tried.
-                if (netTools.PingAddress(ssIP))
+                if (netTools.PingAddress(sIP))
                 {
-                    Console.WriteLine("Ping reply at IP: " + ssIP);
+                    Console.WriteLine("Ping reply at IP: " + sIP);
 
                     // An empty string comes back when the connection or the read fails, and it
                     // then fails the version check below.
-                    sMsg = netTools.TCPHttpCall(ssIP, "index.htm");
+                    sMsg = netTools.TCPHttpCall(sIP, "index.htm");
 
                     // check msg returned see if its from WebIO
                     if (getWebIOHttpVersion(sMsg, ref sVersion))
                     {
-                        // sAddrsFoundList holds 20 entries, so iMax_Found must stay below 20.
-                        sAddrsFoundList[iMax_Found++] = ssIP; // save that WebIO was found (up to 20)
-                        Console.WriteLine("WebIO found at IP: " + ssIP);
+                        // sAddrsFoundList holds 20 entries, so iFound must stay below 20.
+                        sAddrsFoundList[iFound++] = sIP; // save that WebIO was found (up to 20)
+                        Console.WriteLine("WebIO found at IP: " + sIP);
                         // A multiline TextBox needs "\r\n" to start a new line; a bare "\n" stays
                         // on the same line.
-                        txtWebIOIPList.Text = txtWebIOIPList.Text + "WebIO IP: " + ssIP + "\r\n";
+                        txtWebIOIPList.Text = txtWebIOIPList.Text + "WebIO IP: " + sIP + "\r\n";
                         txtWebIOIPList.Refresh();
                     }
                 }
@@ -140,74 +140,74 @@ namespace SolsaBex
             // ** Get the current PC IP
             txtLocalIPAddrs.Text = "";
 
-            NetworkInterface[] m_nii = NetworkInterface.GetAllNetworkInterfaces();
+            NetworkInterface[] oaInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 
             // When no interface is found, the method returns before the host lookup, leaving both
             // address fields unchanged.
-            if ((m_nii == null) || (m_nii.Length < 1))
+            if ((oaInterfaces == null) || (oaInterfaces.Length < 1))
             {
                 Console.WriteLine("  No network interfaces found.");
                 return;
             }
 
-            Console.WriteLine("  Number of interfaces .................... : {0}", m_nii.Length);
+            Console.WriteLine("  Number of interfaces .................... : {0}", oaInterfaces.Length);
 
-            IPInterfaceProperties m_ip;
-            string m_sIPver;
+            IPInterfaceProperties oIPProps;
+            string sIPVersion;
 
-            UnicastIPAddressInformationCollection m_uipaic;
-            GatewayIPAddressInformationCollection m_giaic;
+            UnicastIPAddressInformationCollection oUnicastAddrs;
+            GatewayIPAddressInformationCollection oGatewayAddrs;
 
-            foreach (NetworkInterface m_ni in m_nii)
+            foreach (NetworkInterface oInterface in oaInterfaces)
             {
                 // do whatever minimal information gathering we want
-                m_ip = m_ni.GetIPProperties();
+                oIPProps = oInterface.GetIPProperties();
 
                 Console.WriteLine();
-                Console.WriteLine(m_ni.Name);
-                Console.WriteLine(m_ni.Description);
+                Console.WriteLine(oInterface.Name);
+                Console.WriteLine(oInterface.Description);
                 // This prints a row of '=' as long as the description, as an underline.
-                Console.WriteLine(string.Empty.PadLeft(m_ni.Description.Length, '='));
-                Console.WriteLine("  Interface type .......................... : {0}", m_ni.NetworkInterfaceType);
-                Console.WriteLine("  Physical Address ........................ : {0}", m_ni.GetPhysicalAddress().ToString());
-                Console.WriteLine("  Adaptor ID .............................. : {0}", m_ni.Id);
+                Console.WriteLine(string.Empty.PadLeft(oInterface.Description.Length, '='));
+                Console.WriteLine("  Interface type .......................... : {0}", oInterface.NetworkInterfaceType);
+                Console.WriteLine("  Physical Address ........................ : {0}", oInterface.GetPhysicalAddress().ToString());
+                Console.WriteLine("  Adaptor ID .............................. : {0}", oInterface.Id);
                
-                m_sIPver = "";
-                if (m_ni.Supports(NetworkInterfaceComponent.IPv4))
+                sIPVersion = "";
+                if (oInterface.Supports(NetworkInterfaceComponent.IPv4))
                 {
-                    m_sIPver = "IPv4";
+                    sIPVersion = "IPv4";
                 }       
 
-                if (m_ni.Supports(NetworkInterfaceComponent.IPv6))
+                if (oInterface.Supports(NetworkInterfaceComponent.IPv6))
                 {
                     // The space is added only when IPv4 was already written, which gives "IPv4
                     // IPv6".
-                    if (m_sIPver.Length > 0) m_sIPver += " ";
-                    m_sIPver += "IPv6";
+                    if (sIPVersion.Length > 0) sIPVersion += " ";
+                    sIPVersion += "IPv6";
                 }
-                Console.WriteLine("  IP version .............................. : {0}", m_sIPver);
+                Console.WriteLine("  IP version .............................. : {0}", sIPVersion);
 
-                m_uipaic = m_ip.UnicastAddresses;
-                if (m_uipaic != null)
+                oUnicastAddrs = oIPProps.UnicastAddresses;
+                if (oUnicastAddrs != null)
                 {
-                    foreach (UnicastIPAddressInformation m_uipa in m_uipaic)
+                    foreach (UnicastIPAddressInformation oUnicastAddr in oUnicastAddrs)
                     {
-                        Console.WriteLine("  Unicast Address ......................... : {0}", m_uipa.Address);
+                        Console.WriteLine("  Unicast Address ......................... : {0}", oUnicastAddr.Address);
                         
                         
-                        Console.WriteLine("     Subnet Mask  ......................... : {0}", m_uipa.IPv4Mask);
+                        Console.WriteLine("     Subnet Mask  ......................... : {0}", oUnicastAddr.IPv4Mask);
                         
-                        if (m_uipa.IPv4Mask == null) 
+                        if (oUnicastAddr.IPv4Mask == null) 
                             Console.WriteLine("     No subnet defined");
                     }
                 }
 
-                m_giaic = m_ip.GatewayAddresses;
-                if (m_giaic != null)
+                oGatewayAddrs = oIPProps.GatewayAddresses;
+                if (oGatewayAddrs != null)
                 {
-                    foreach (GatewayIPAddressInformation giai in m_giaic)
+                    foreach (GatewayIPAddressInformation oGatewayAddr in oGatewayAddrs)
                     {
-                        Console.WriteLine("  Gateway Address ......................... : {0}", giai.Address);
+                        Console.WriteLine("  Gateway Address ......................... : {0}", oGatewayAddr.Address);
                     }
                 }
                 Console.WriteLine();
@@ -235,21 +235,21 @@ namespace SolsaBex
 
         private void button1_Click(object sender, EventArgs e)
         {
-            string resp = string.Empty;
+            string sVersion = string.Empty;
 
             HttpObj.CHttp httpObj = new HttpObj.CHttp();
 
             httpObj.getHttpRsp(txtURL.Text);
             Log("cmdURLconnect:", "RSP=" + httpObj.sResponse, CLogger.LOGLEVEL7);
 
-            if (!getWebIOHttpVersion(httpObj.sResponse, ref resp))
+            if (!getWebIOHttpVersion(httpObj.sResponse, ref sVersion))
             {
                 Log("GoOnline:", "failed to find UserID in http rsp", CLogger.LOGLEVEL7);
                 MessageBox.Show("Failed to find WebIO as URL");
                 return;
             }
 
-            txtWebIOversion.Text = resp;
+            txtWebIOversion.Text = sVersion;
         }
 
         // searches the http response for "<version>" and parses out the 14 characters that follow
@@ -258,13 +258,13 @@ namespace SolsaBex
         {
             sVersion = string.Empty;   // blank return string on failure to find version
 
-            int ind = 0;
+            int iIndex = 0;
 
             Log("getWebIOHttpVersion:", "msg=" + sMsg,CLogger.LOGLEVEL7);
 
             // The match is case-sensitive, so "<VERSION>" is not found.
-            ind = sMsg.IndexOf("<version>", 0);
-            if (ind < 0)
+            iIndex = sMsg.IndexOf("<version>", 0);
+            if (iIndex < 0)
             {
                 Log("getWebIOHttpVersion:", "no Version in Http Rsp found", CLogger.LOGLEVEL7);
                 return false;
@@ -272,7 +272,7 @@ namespace SolsaBex
             
             // The offset 9 is the length of "<version>". For example, a tag at index 100 gives
             // Substring(109, 14). A shorter reply gives what follows the tag.
-            sVersion = sMsg.Substring(ind + 9, Math.Min(14, sMsg.Length - ind - 9));
+            sVersion = sMsg.Substring(iIndex + 9, Math.Min(14, sMsg.Length - iIndex - 9));
             
             Log("getWebIOHttpVersion:", "Version=" + sVersion, CLogger.LOGLEVEL7);
 
